@@ -1,0 +1,9 @@
+namespace Flow.Maui.Headset
+{
+	public class ChargerConnectedException : HeadsetException
+    {
+        public ChargerConnectedException() { }
+
+        public ChargerConnectedException(string message) : base(message) { }
+    }
+}

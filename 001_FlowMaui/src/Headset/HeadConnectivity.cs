@@ -1,0 +1,9 @@
+namespace Flow.Maui.Headset;
+
+public enum HeadConnectivity
+{
+    None,
+    Bad,
+    Fair,
+    Good
+}

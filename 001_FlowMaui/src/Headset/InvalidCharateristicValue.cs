@@ -1,0 +1,9 @@
+namespace Flow.Maui.Headset
+{
+    public class InvalidCharateristicValue : HeadsetException
+    {
+        public InvalidCharateristicValue() { }
+
+        public InvalidCharateristicValue(string message) : base(message) { }
+    }
+}

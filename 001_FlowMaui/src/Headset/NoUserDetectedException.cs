@@ -1,0 +1,9 @@
+namespace Flow.Maui.Headset
+{
+    public class NoUserDetectedException : HeadsetException
+    {
+        public NoUserDetectedException() { }
+
+        public NoUserDetectedException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Globalization;
+
+namespace Flow.Maui.Localization;
+
+public interface ILocalize
+{
+    CultureInfo GetCurrentCultureInfo();
+    void SetSupportedLocale();
+}

@@ -1,0 +1,7 @@
+namespace Flow.Maui.Managers;
+
+public enum AgreementType
+{
+    Privacy,
+    TermsOfUse
+}

@@ -1,0 +1,10 @@
+namespace Flow.Maui.Managers;
+
+public enum LoginUserResult
+{
+    Success,
+    Failure,
+    NetworkError,
+    MaintenanceMode,
+    TooManyRequestsError,
+}

@@ -1,0 +1,9 @@
+namespace Flow.Maui.Managers;
+
+public enum PopupType
+{
+    StimulationResetAvailable,
+    HeadsetAccountInvitation,
+    ClinicInvitation,
+    WhatsNew
+}

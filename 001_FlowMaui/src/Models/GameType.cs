@@ -1,0 +1,5 @@
+namespace Flow.Maui.Models;
+
+public static class GameType {
+    public const string NBACK = "nback";
+}

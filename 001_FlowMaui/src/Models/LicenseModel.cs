@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using System;
+
+namespace Flow.Maui.Models
+{
+    public class LicenseModel
+    {
+        [JsonProperty("key")]
+        public String Key { get; set; }
+
+        [JsonProperty("plan")]
+        public LicensePlanModel Plan { get; set; }
+    }
+}

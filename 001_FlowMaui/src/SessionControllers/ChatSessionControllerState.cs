@@ -1,0 +1,10 @@
+namespace Flow.Maui.SessionControllers;
+
+public enum ChatSessionControllerState
+{
+    Started,
+    Stopped,
+    Finished,
+    CompletedSessionLoaded,
+    Undefined
+}

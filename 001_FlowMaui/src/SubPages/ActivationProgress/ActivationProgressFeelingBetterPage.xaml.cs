@@ -1,0 +1,39 @@
+using Flow.Maui.ViewModels;
+using Flow.Maui.Localization;
+using Flow.Maui.Utils;
+
+namespace Flow.Maui.SubPages.ActivationProgress;
+
+public partial class ActivationProgressFeelingBetterPage : BaseSubPage
+{
+    public ActivationProgressFeelingBetterPage(ActivationProgressViewModel activationProgress)
+    {
+        InitializeComponent();
+        BindingContext = activationProgress;
+        Title = Lang.ActivationProgressPage_Title;
+        AllowNativeBackButton = true;
+        ShowToolbarBackButton = true;
+
+        StrengtheningBullets.SetElements(new List<string>
+        {
+            Lang.ActivationProgressExplanation_StrengtheningPhaseBullet1,
+            Lang.ActivationProgressExplanation_StrengtheningPhaseBullet2,
+            Lang.ActivationProgressExplanation_StrengtheningPhaseBullet3,
+            Lang.ActivationProgressExplanation_StrengtheningPhaseBullet4,
+        });
+    }
+
+    public override void OnAppearing()
+    {
+        base.OnAppearing();
+    }
+
+    private async void LongTermUse_Clicked(object sender, EventArgs e)
+    {
+        var url = $"{Lang.WebsiteLongTermUseUrl}?utm_source=flow_app&utm_medium=app&utm_campaign=App_ActivationProgressFeelingBetterPage";
+
+        await ExitWarning
+            .ExecuteWithExitWarning(()
+                => BrowserUtils.OpenAsync(url), false, true);
+    }
+}

@@ -1,0 +1,123 @@
+using Flow.Maui.Pages;
+using Flow.Maui.Utils;
+using Flow.Maui.Views;
+
+namespace Flow.Maui.SubPages;
+
+public abstract class BaseSubPage : ContentView
+{
+    private static readonly BindableProperty UseBottomSafeAreaiOSProperty =
+        BindableProperty.Create(nameof(UseBottomSafeAreaiOS), typeof(bool), typeof(BaseSubPage), false,
+            propertyChanged: UseBottomSafeAreaiOSPropertyChanged);
+    
+    public string Title { get; set; } = "";
+
+    public bool AllowNativeBackButton { get; protected set; } = true;
+
+    public bool ShowBottomNavigationBar { get; protected set; } = false;
+
+    public bool ShowToolbarBackButton { get; protected set; } = false;
+
+    public bool ShowToolbarCloseButton { get; protected set; } = false;
+
+    public bool ShowToolbarStimulationButton { get; protected set; } = true;
+
+    public bool UseLightToolbarButtons { get; protected set; } = false;
+    
+    public bool DimBackground { get; protected set; } = false;
+
+    public bool Displayed { get; set; } = false;
+
+    public Flow.Maui.Views.SubPageContainer? ParentContainer { get; set; }
+
+    public bool UseBottomSafeAreaiOS
+    {
+        get => (bool)GetValue(UseBottomSafeAreaiOSProperty);
+        set => SetValue(UseBottomSafeAreaiOSProperty, value);
+    }
+
+    private static void UseBottomSafeAreaiOSPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        var basePage = (BaseSubPage)bindable;
+        basePage.UseBottomSafeAreaiOS = (bool)newValue;
+    }
+
+    public Color ToolbarColor { get; protected set; } = Colors.White;
+
+    public Color ToolbarDividerColor { get; protected set; } = (Color)Application.Current!.Resources["StatusBarDividerColor"];
+    
+    public Style ToolbarTextStyle { get; protected set; } = (Style)Application.Current!.Resources["ToolbarTitleLabelFont"];
+
+    public bool AdjustBottomMarginWhenKeyboardOpeniOS { get; set; } = false;
+
+    public virtual void OnAppearing()
+    {
+        GestureRecognizers.Add(new TapGestureRecognizer());
+    }
+
+    public virtual void OnAppeared()
+    {
+        App.AppManager.TrackingManager.TrackScreenShown(GetType().Name);
+        DisableLayout = false;
+        Displayed = true;
+    }
+
+    public virtual void OnDisappearing()
+    {
+        DisableLayout = true;
+        Displayed = false;
+    }
+
+    public virtual void OnRemoved()
+    {
+    }
+
+    public virtual bool OnBackButton(bool nativeButton)
+    {
+        return true;
+    }
+
+    public virtual bool IsTreatmentSessionPage(string sessionId)
+    {
+        return false;
+    }
+
+    protected async Task Dismiss(SubPageTransition transition = SubPageTransition.SlideHorizontal)
+    {
+        if (ParentContainer?.CurrentSubPage != null && ParentContainer.CurrentSubPage == this && Displayed)
+        {
+            await ParentContainer.DismissCurrentSubPage(transition);
+        }
+    }
+
+    protected void RemoveFromParentContainer()
+    {
+        ParentContainer?.RemoveSubPage(this);
+    }
+
+    protected async Task WaitForTransitionIn()
+    {
+        await SubPageSynchronizer.WaitForTransition();
+    }
+
+    public void UpdateSafeAreaiOS()
+    {
+        if (MainPage.Instance == null || ParentContainer == null)
+            return;
+
+        MainPage.Instance.RootLayout.Padding = new Thickness(0, ParentContainer.SafeAreaInsetsiOS.Top, 0, 0);
+
+        if (UseBottomSafeAreaiOS && !ShowBottomNavigationBar)
+        {
+            Padding = new Thickness(0, 0, 0, ParentContainer.SafeAreaInsetsiOS.Bottom);
+        }
+    }
+
+    private void SetBottomPadding(double topBottomPadding)
+    {
+        if (this != ParentContainer?.CurrentSubPage)
+            return;
+
+        Padding = new Thickness(0, 0, 0, topBottomPadding);
+    }
+}

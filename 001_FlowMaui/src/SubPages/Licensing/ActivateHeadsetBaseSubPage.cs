@@ -1,0 +1,10 @@
+using Flow.Maui.Classes;
+
+namespace Flow.Maui.SubPages.Licensing
+{
+    public class ActivateHeadsetBaseSubPage : BaseSubPage
+    {
+        public virtual bool ShowActivationCodeResentInfo { get; set; } = false;
+        public virtual string ActivationCodeResentToEmail { get; set; } = "";
+    }
+}

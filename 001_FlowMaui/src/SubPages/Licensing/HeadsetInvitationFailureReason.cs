@@ -1,0 +1,7 @@
+namespace Flow.Maui.SubPages.Licensing;
+
+public enum HeadsetInvitationFailureReason
+{
+    UserAlreayMember,
+    UserAlreayOwner
+}

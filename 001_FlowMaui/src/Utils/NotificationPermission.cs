@@ -1,0 +1,8 @@
+namespace Flow.Maui.Utils;
+
+public enum NotificationPermission
+{
+    Authorized,
+    Denied,
+    NotDetermined
+}

@@ -1,0 +1,10 @@
+using Flow.Maui.Localization;
+
+namespace Flow.Maui.ViewModels;
+
+public class NoItemsTodayViewModel : BaseItemViewModel
+{
+    public NoItemsTodayViewModel() : base(null)
+    {
+    }
+}

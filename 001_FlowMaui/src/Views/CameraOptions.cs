@@ -1,0 +1,6 @@
+namespace Flow.Maui.Views;
+
+public enum CameraOptions {
+    Rear,
+    Front
+}

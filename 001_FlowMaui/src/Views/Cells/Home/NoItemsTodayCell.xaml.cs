@@ -1,0 +1,7 @@
+namespace Flow.Maui.Views.Cells.Home;
+
+public partial class NoItemsTodayCell : ContentView
+{
+    public NoItemsTodayCell()
+        => InitializeComponent();
+}

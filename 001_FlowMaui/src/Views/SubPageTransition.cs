@@ -1,0 +1,9 @@
+namespace Flow.Maui.Views;
+
+public enum SubPageTransition
+{
+    None,
+    Fade,
+    SlideHorizontal,
+    SlideVertical,
+}
