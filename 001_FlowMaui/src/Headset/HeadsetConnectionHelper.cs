@@ -26,9 +26,9 @@ public class HeadsetConnectionHelper : IDisposable
 
     private readonly StimulationSessionController stimulationSession = App.AppManager.CurrentStimulationSession;
 
-    private Timer checkBluetoothTimer;
+    private Utils.Timer checkBluetoothTimer;
 
-    private Timer headsetScanningTimer;
+    private Utils.Timer headsetScanningTimer;
 
     private readonly TaskCompletionSource<bool> bluetoothWaitingCompletion = new TaskCompletionSource<bool>();
 
@@ -147,7 +147,7 @@ public class HeadsetConnectionHelper : IDisposable
 
     private async Task StartBluetoothWaitingLoop()
     {
-        checkBluetoothTimer = new Timer(async (s, e) =>
+        checkBluetoothTimer = new Utils.Timer(async (s, e) =>
        {
            // step 1: check if bluetooth is enabled
            bool isScanningAllowed = await IsBluetoothScanningAllowed();
@@ -167,10 +167,13 @@ public class HeadsetConnectionHelper : IDisposable
     private void StartHeadsetScanningLoop()
     {
         // allow headset scanning timer to run only once
-        headsetScanningTimer = new Timer((s, e) =>
+        headsetScanningTimer = new Utils.Timer((s, e) =>
         {
             if (!headset.IsConnected)
+            {
+                ConnectionStateChanged?.Invoke(HeadsetConnectionState.ScanningTimeoutNoDevice, Lang.ConnectHeadset_ScanningHeadset);
                 headset.ScanForPeripherals();
+            }
             else
                 headsetScanningTimer?.Stop();
         }, headset.ScanTimeout);
@@ -235,6 +238,7 @@ public class HeadsetConnectionHelper : IDisposable
     {
         Scanning,
         ScanningError,
+        ScanningTimeoutNoDevice,
         Connecting,
         Initializing,
         Done

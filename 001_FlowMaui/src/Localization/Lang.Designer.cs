@@ -429,6 +429,18 @@ namespace Flow.Maui.Localization {
             }
         }
 
+        internal static string AddInviteDialog_Helper {
+            get {
+                return ResourceManager.GetString("AddInviteDialog_Helper", resourceCulture);
+            }
+        }
+
+        internal static string AddInviteDialog_QrCodeDescription {
+            get {
+                return ResourceManager.GetString("AddInviteDialog_QrCodeDescription", resourceCulture);
+            }
+        }
+
         internal static string AddMemberPage_CantInviteYourself {
             get {
                 return ResourceManager.GetString("AddMemberPage_CantInviteYourself", resourceCulture);
@@ -480,6 +492,12 @@ namespace Flow.Maui.Localization {
         internal static string AddMemberPage_Title {
             get {
                 return ResourceManager.GetString("AddMemberPage_Title", resourceCulture);
+            }
+        }
+
+        internal static string AddMemberSubPage_Error_Title {
+            get {
+                return ResourceManager.GetString("AddMemberSubPage_Error_Title", resourceCulture);
             }
         }
 
@@ -1581,6 +1599,18 @@ namespace Flow.Maui.Localization {
             }
         }
 
+        internal static string Dialogues_Back {
+            get {
+                return ResourceManager.GetString("Dialogues_Back", resourceCulture);
+            }
+        }
+
+        internal static string Dialogues_ObsoleteDialogHeader {
+            get {
+                return ResourceManager.GetString("Dialogues_ObsoleteDialogHeader", resourceCulture);
+            }
+        }
+
         internal static string ElectrodeDetection_RemoveHeadset_text {
             get {
                 return ResourceManager.GetString("ElectrodeDetection_RemoveHeadset_text", resourceCulture);
@@ -2319,6 +2349,12 @@ namespace Flow.Maui.Localization {
             }
         }
 
+        internal static string HeadsetAccountPage_IAmCurrentLicence {
+            get {
+                return ResourceManager.GetString("HeadsetAccountPage_IAmCurrentLicence", resourceCulture);
+            }
+        }
+
         internal static string HeadsetAccountPage_InviteSentToast {
             get {
                 return ResourceManager.GetString("HeadsetAccountPage_InviteSentToast", resourceCulture);
@@ -2473,6 +2509,16 @@ namespace Flow.Maui.Localization {
             get {
                 return ResourceManager.GetString("HeadsetAccountPage_TooManyMembers3", resourceCulture);
             }
+        }
+
+        internal static string HeadsetAccountPage_TrialWithDaysRemaining {
+            get {
+                return ResourceManager.GetString("HeadsetAccountPage_TrialWithDaysRemaining", resourceCulture);
+            }
+        }
+
+        internal static string HeadsetAccountPage_UpTo(int count) {
+            return string.Format(resourceCulture, ResourceManager.GetString("HeadsetAccountPage_UpTo", resourceCulture), count);
         }
 
         internal static string HeadsetConnectModal_CanStartScanning_Please_enable_Bluetooth {
@@ -6441,6 +6487,12 @@ namespace Flow.Maui.Localization {
             }
         }
 
+        internal static string TrialBodyText {
+            get {
+                return ResourceManager.GetString("TrialBodyText", resourceCulture);
+            }
+        }
+
         internal static string Tuesday {
             get {
                 return ResourceManager.GetString("Tuesday", resourceCulture);
@@ -6750,6 +6802,12 @@ namespace Flow.Maui.Localization {
         internal static string WhatsNew_WhatsNew {
             get {
                 return ResourceManager.GetString("WhatsNew_WhatsNew", resourceCulture);
+            }
+        }
+
+        internal static string Who_DialogOK {
+            get {
+                return ResourceManager.GetString("Who_DialogOK", resourceCulture);
             }
         }
     }

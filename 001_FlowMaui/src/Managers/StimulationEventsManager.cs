@@ -1,10 +1,11 @@
+using Akavache;
 using Flow.Maui.Api;
 using Flow.Maui.Api.V2;
 using Flow.Maui.Headset;
 using Flow.Maui.Models;
-using Flow.Maui.Resources.Languages;
 using Flow.Maui.Utils;
 using Segment.Model;
+using System.Reactive.Linq;
 
 namespace Flow.Maui.Managers
 {

@@ -1,4 +1,3 @@
-using Flow.Maui.Highscoring;
 using Flow.Maui.Models;
 
 namespace Flow.Maui.Managers;

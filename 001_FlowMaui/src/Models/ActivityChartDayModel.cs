@@ -40,7 +40,7 @@ public class ActivityChartDayModel
     {
         if (activitiesViewModels.Count != numberOfHrs)
         {
-            App.AppManager.TrackingManager.TrackError(new ArgumentException($"activitiesViewModels must have {numberOfHrs} elements. {activitiesViewModels.Count} were given."), isFatal: true);
+            App.AppManager.TrackingManager.TrackError(new ArgumentException($"activitiesViewModels must have {numberOfHrs} elements. {activitiesViewModels.Count} were given."), true);
             return;
         }
         activitiesViewModels.ForEach(viewModel => DayActivities.Add(viewModel.ToModel()));

@@ -2,6 +2,7 @@ using System.Timers;
 using Flow.Maui.Localization;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Microsoft.Maui.Controls.NavigationPage;
 using Page = Microsoft.Maui.Controls.Page;
 using Timer = System.Timers.Timer;
 

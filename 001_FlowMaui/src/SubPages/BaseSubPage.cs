@@ -60,7 +60,39 @@ public abstract class BaseSubPage : ContentView
         App.AppManager.TrackingManager.TrackScreenShown(GetType().Name);
         DisableLayout = false;
         Displayed = true;
+        OnReopen();
     }
+
+    /// <summary>Called each time the sub page becomes the current one.</summary>
+    public virtual void OnReopen()
+    {
+    }
+
+    public virtual Task LoadDataAsync() => Task.CompletedTask;
+
+    /// <summary>Runs the action behind the loading indicator; a failure is shown as an alert.</summary>
+    protected async Task WithBusy(Func<Task> action)
+    {
+        using (Acr.UserDialogs.UserDialogs.Instance.Loading(string.Empty, maskType: Acr.UserDialogs.MaskType.None))
+        {
+            try
+            {
+                await action();
+            }
+            catch (Exception ex)
+            {
+                await HandleErrorAsync(Localization.Lang.UnexpectedErrorAlert_text, ex);
+            }
+        }
+    }
+
+    protected Task HandleErrorAsync(string message, Exception exception)
+    {
+        Console.WriteLine(exception);
+        return Alert.ShowAsyncSafe(message, Localization.Lang.UnexpectedErrorAlert_title, Localization.Lang.Alert_ok);
+    }
+
+    protected Task DisplayAlert(string title, string message, string cancel) => Alert.ShowAsyncSafe(message, title, cancel);
 
     public virtual void OnDisappearing()
     {

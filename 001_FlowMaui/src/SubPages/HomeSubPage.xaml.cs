@@ -279,34 +279,34 @@ namespace Flow.Maui.SubPages
         {
             if (ParentContainer == null) return;
 
-            if (itemViewModel.ItemModel?.Type == ItemModel.InviteNornezaType)
+            if (itemViewModel.ItemModel?.Type == ItemModel.ItemTypes.INVITE_NORNEZA)
             {
                 return;
             }
-            if (itemViewModel.ItemModel?.Type == ItemModel.SubscriptionPaymentFailedType && itemViewModel.ItemModel.Meta != null)
+            if (itemViewModel.ItemModel?.Type == ItemModel.ItemTypes.PAYMENT_FAILED && itemViewModel.ItemModel.Meta != null)
             {
                 return;
             }
-            if (itemViewModel.ItemModel?.Type == ItemModel.AdherenceAlertType)
+            if (itemViewModel.ItemModel?.Type == ItemModel.ItemTypes.ADHERENCE_ALERT)
             {
                 return;
             }
-            if (itemViewModel.ItemModel?.Type == ItemModel.PrivacyPolicyType)
+            if (itemViewModel.ItemModel?.Type == ItemModel.ItemTypes.PRIVACY_POLICY)
             {
                 await App.PageController.ShowPageWithBackButton(new PrivacyAgreementPage());
                 return;
             }
-            if (itemViewModel.ItemModel?.Type == ItemModel.MadrsQuestionnaireType && itemViewModel.ItemModel.Meta != null)
+            if (itemViewModel.ItemModel?.Type == ItemModel.ItemTypes.MADRS && itemViewModel.ItemModel.Meta != null)
             {
                 await ParentContainer.PresentSubPage(new MadrsIntroSubPage(itemViewModel), SubPageTransition.SlideHorizontal);
                 return;
             }
-            if (itemViewModel.ItemModel?.Type == ItemModel.IntroToStimulationType)
+            if (itemViewModel.ItemModel?.Type == ItemModel.ItemTypes.STIMULATION_INTRO)
             {
                 await ParentContainer.PresentSubPage(new StimulationIntroSubPage1(), SubPageTransition.SlideHorizontal);
                 return;
             }
-            if (itemViewModel is ItemViewModel chatViewModel && (itemViewModel.ItemModel?.Type == ItemModel.BinauralSessionType|| itemViewModel.ItemModel?.Type == ItemModel.ChatSessionType))
+            if (itemViewModel is ItemViewModel chatViewModel && (itemViewModel.ItemModel?.Type == ItemModel.ItemTypes.BT_SESSION|| itemViewModel.ItemModel?.Type == ItemModel.ItemTypes.CHAT_SESSION))
             {
                 await StartChatSession(chatViewModel);
             }
@@ -386,11 +386,11 @@ namespace Flow.Maui.SubPages
                     {
                         await DismissItem(viewModel);
                     }
-                    if (viewModel.ItemModel?.Type == ItemModel.InviteNornezaType)
+                    if (viewModel.ItemModel?.Type == ItemModel.ItemTypes.INVITE_NORNEZA)
                     {
                         App.AppManager.TrackingManager.TrackNornezaInvitationResponse(false);
                     }
-                    if (viewModel.ItemModel?.Type == ItemModel.MadrsQuestionnaireType)
+                    if (viewModel.ItemModel?.Type == ItemModel.ItemTypes.MADRS)
                     {
                         upNextViewModels.Remove(viewModel);
                     }

@@ -108,7 +108,7 @@ public class SettingsDetector
         NotificationManagerCompat notificationManager = NotificationManagerCompat.From(Android.App.Application.Context);
         bool notificationsEnabled = notificationManager.AreNotificationsEnabled();
 
-        return Task.FromResult(notificationsEnabled ? NotificationPermission.Granted : NotificationPermission.Denied);
+        return Task.FromResult(notificationsEnabled ? NotificationPermission.Authorized : NotificationPermission.Denied);
     }
 
     public async Task<bool> AskLocalNotificationPermission()

@@ -82,7 +82,7 @@ public class MadrsPlotViewModel : INotifyPropertyChanged
 
     public List<Axis> YAxis { get; set; } = new List<Axis> { new Axis() };
 
-    public List<ChartElement<SkiaSharpDrawingContext>> VisualElements { get; set; } = [];
+    public List<ChartElement> VisualElements { get; set; } = [];
 
     public Margin DrawMargin { get; set; } = new Margin(0, 0, 25, 15);
 
@@ -358,7 +358,7 @@ public class MadrsPlotViewModel : INotifyPropertyChanged
     /// </summary>
     private void AddEndDots ()
     {
-        VisualElements = new List<ChartElement<SkiaSharpDrawingContext>>();
+        VisualElements = new List<ChartElement>();
 
         foreach (MadrsFiltersViewModel.Filter filter in Filters.AllFilters)
         {

@@ -65,6 +65,30 @@ namespace Flow.Maui.ViewModels
         public Margin DrawMargin { get; set; }
 
         /// <summary>
+        /// The parameterless form serves XAML and views without data: it builds the same chart
+        /// over no weeks, so the axes exist for SyncXAxis.
+        /// </summary>
+        public StimulationPlotViewModel() : this(new List<ProfileStimulationWeekModel>())
+        {
+        }
+
+        public StimulationPlotViewModel(IList<ProfileStimulationWeekModel> stimulationWeeks)
+        {
+            this.stimulationWeeks = stimulationWeeks;
+
+            CreateBars(stimulationWeeks);
+            SetBarStyle();
+            SetXAxisStyle();
+            SetYAxisStyle(GetMaxYValue(stimulationWeeks));
+
+            Series = [totalSessionsSeries, completedSessionsSeries];
+            XAxis = [xAxis];
+            YAxis = [yAxis];
+            // The same margin as the MADRS chart, so both x axes line up.
+            DrawMargin = new Margin(0, 0, 25, 15);
+        }
+
+        /// <summary>
         /// The limits are DateTime ticks. Both ends are inclusive downstream, so a week starting
         /// exactly at maxLimit still counts.
         /// </summary>

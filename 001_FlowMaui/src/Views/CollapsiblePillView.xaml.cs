@@ -69,7 +69,7 @@ public partial class CollapsiblePillView : StackLayout
 
     private void AnimateCollapse()
     {
-        var animation = new Animation(height => this.BodyInternal.HeightRequest = height,
+        var animation = new Microsoft.Maui.Controls.Animation(height => this.BodyInternal.HeightRequest = height,
                                       this.bodyHeight,
                                       0);
         animation.Commit(this,
@@ -94,7 +94,7 @@ public partial class CollapsiblePillView : StackLayout
 
         this.BodyInternal.HeightRequest = 0;
 
-        var animation = new Animation(height => this.BodyInternal.HeightRequest = height,
+        var animation = new Microsoft.Maui.Controls.Animation(height => this.BodyInternal.HeightRequest = height,
                                       0,
                                       this.bodyHeight);
 

@@ -67,7 +67,7 @@ public partial class CollapsibleView : StackLayout
 
 	void AnimateCollapse()
 	{
-		new Animation(height => BodyInternal.HeightRequest = height, bodyHeight, 0).Commit(this, "CollapsibleItemAnimation", 16, animationTime, Microsoft.Maui.Easing.SinOut,
+		new Microsoft.Maui.Controls.Animation(height => BodyInternal.HeightRequest = height, bodyHeight, 0).Commit(this, "CollapsibleItemAnimation", 16, animationTime, Microsoft.Maui.Easing.SinOut,
 		(d, b) =>
 		{
 			BodyInternal.HeightRequest = 0;
@@ -81,7 +81,7 @@ public partial class CollapsibleView : StackLayout
 	{
 		Expanding?.Invoke(BodyInternal, bodyHeight, animationTime);
 		BodyInternal.HeightRequest = 0;
-		new Animation( height => BodyInternal.HeightRequest = height, 0, bodyHeight).Commit(this, "CollapsibleItemAnimation", 16, animationTime, Microsoft.Maui.Easing.SinOut,
+		new Microsoft.Maui.Controls.Animation( height => BodyInternal.HeightRequest = height, 0, bodyHeight).Commit(this, "CollapsibleItemAnimation", 16, animationTime, Microsoft.Maui.Easing.SinOut,
 		(d, b) =>
 		{
 			Expanded?.Invoke(BodyInternal);

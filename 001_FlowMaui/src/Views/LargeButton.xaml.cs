@@ -7,6 +7,8 @@
  * second. Showing the spinner saves and clears the caption and disables the control, and hiding it
  * restores both.
  */
+using Microsoft.Maui.Layouts;
+
 namespace Flow.Maui.Views;
 
 public partial class LargeButton : Frame

@@ -2,7 +2,6 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace Flow.Maui.Views
 {
-    [XamlFilePath("Views/MadrsScoresDifference.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MadrsScoresDifference : StackLayout
     {

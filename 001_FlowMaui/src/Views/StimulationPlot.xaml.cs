@@ -1,5 +1,3 @@
-using Flow.Maui.BLE;
-using Flow.Maui.Droid.Views;
 using Flow.Maui.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;

@@ -1,5 +1,4 @@
 using System;
-using Flow.Maui.Events;
 using Flow.Maui.SubPages;
 using Flow.Maui.Utils;
 using Microsoft.Maui.Controls;
@@ -62,8 +61,8 @@ public class SubPageContainer : AbsoluteLayout
             IsVisible = false
         };
         base.Children.Add(slideShadow);
-        SetLayoutBounds(slideShadow, new Rect(0.0, 0.0, 1.0, 1.0));
-        SetLayoutFlags(slideShadow, AbsoluteLayoutFlags.SizeProportional);
+        SetLayoutBounds((BindableObject)slideShadow, new Rect(0.0, 0.0, 1.0, 1.0));
+        SetLayoutFlags((BindableObject)slideShadow, AbsoluteLayoutFlags.SizeProportional);
     }
 
     public void RaiseChild(View view)
@@ -212,8 +211,8 @@ public class SubPageContainer : AbsoluteLayout
         subPage.ParentContainer = this;
         slideShadow.Color = Colors.Black;
         Children.Add(subPage);
-        SetLayoutBounds(subPage, new Rect(0.0, 0.0, 1.0, 1.0));
-        SetLayoutFlags(subPage, AbsoluteLayoutFlags.SizeProportional);
+        SetLayoutBounds((BindableObject)subPage, new Rect(0.0, 0.0, 1.0, 1.0));
+        SetLayoutFlags((BindableObject)subPage, AbsoluteLayoutFlags.SizeProportional);
         subPage.TranslationX = translateTo.X;
         subPage.TranslationY = translateTo.Y;
         subPages.Add(subPage);
@@ -246,7 +245,7 @@ public class SubPageContainer : AbsoluteLayout
                         slideShadow.FadeTo(SubViewShadowOpacity, SubViewSlideVerticalTime, Easing.Linear)
                     );
 
-                    SetLayoutBounds(subPage, new Rect(0.0, 0.0, 1.0, 1.0));
+                    SetLayoutBounds((BindableObject)subPage, new Rect(0.0, 0.0, 1.0, 1.0));
                     if (!subPage.DimBackground)
                     {
                         slideShadow.IsVisible = false;
@@ -267,7 +266,7 @@ public class SubPageContainer : AbsoluteLayout
                         slideShadow.FadeTo(SubViewShadowOpacity, SubViewSlideHorizontalTime, Easing.CubicInOut)
                     );
 
-                    SetLayoutBounds(subPage, new Rect(0.0, 0.0, 1.0, 1.0));
+                    SetLayoutBounds((BindableObject)subPage, new Rect(0.0, 0.0, 1.0, 1.0));
                     if (!subPage.DimBackground)
                     {
                         slideShadow.IsVisible = false;
@@ -305,8 +304,8 @@ public class SubPageContainer : AbsoluteLayout
         subPage.ParentContainer = this;
         subPage.IsVisible = false;
         base.Children.Insert(base.Children.Count - 1, subPage);
-        SetLayoutBounds(subPage, new Rect(0.0, 0.0, 1.0, 1.0));
-        SetLayoutFlags(subPage, AbsoluteLayoutFlags.SizeProportional);
+        SetLayoutBounds((BindableObject)subPage, new Rect(0.0, 0.0, 1.0, 1.0));
+        SetLayoutFlags((BindableObject)subPage, AbsoluteLayoutFlags.SizeProportional);
         subPages.Insert(subPages.Count - 1, subPage);
         subPage.OnAppearing();
         subPage.Displayed = true;

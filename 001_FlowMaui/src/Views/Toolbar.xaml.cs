@@ -66,7 +66,7 @@ public partial class Toolbar : Border
 
             var fromColor = (Color)Application.Current!.Resources["StatusBarColor"];
 
-            var animation = new Animation(t =>
+            var animation = new Microsoft.Maui.Controls.Animation(t =>
             {
                 if (double.IsNaN(t))
                     return;

@@ -609,7 +609,7 @@ public class MainApiClient : ApiClient
         await PerformRequest<dynamic>("license/member/remove/", "POST", requestData);
     }
     
-    public async Task RespondToLicenseMemberInvitation(string ownerEmail, bool isAccepted, bool isSwitchingPlans)
+    public async Task RespondToLicenseMemberInvitation(string ownerEmail, bool isAccepted, bool isSwitchingPlans = false)
     {
         try
         {
@@ -635,13 +635,13 @@ public class MainApiClient : ApiClient
                     {
                         throw new LicenseInvitationException(rex.ResourceUrl, rex.Message, rex.Response, errorResponse.ErrorCode, errorResponse.Meta);
                     }
-                    throw rex;
                 }
                 catch (JsonException ex)
                 {
                     App.AppManager.TrackingManager.TrackError(ex);
                 }
             }
+            throw;
         }
     }
     

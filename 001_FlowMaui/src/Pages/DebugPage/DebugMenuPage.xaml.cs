@@ -7,7 +7,6 @@
 using Flow.Maui.Headset;
 using Flow.Maui.Localization;
 using Flow.Maui.Models;
-using Flow.Maui.Resources.Fonts;
 using Flow.Maui.Services;
 using Flow.Maui.Utils;
 

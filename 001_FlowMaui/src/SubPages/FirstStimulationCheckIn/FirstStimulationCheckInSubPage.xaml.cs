@@ -143,7 +143,7 @@ public partial class FirstStimulationCheckInSubPage : BaseSubPage
 		try
 		{
 			var stimulationPainRatingUserFeature = new StimulationPainRatingModel(painRating);
-			_ = await App.AppManager.MainApiClient.SetUserFeature(stimulationPainRatingUserFeature);
+			await App.AppManager.MainApiClient.SetUserFeature(stimulationPainRatingUserFeature);
 		   
 			ParentContainer?.PresentSubPage(new FirstStimulationCheckInSplashSubPage(), SubPageTransition.SlideHorizontal);
 		}

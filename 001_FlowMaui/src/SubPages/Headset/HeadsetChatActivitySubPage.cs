@@ -1,6 +1,5 @@
 using Flow.Maui.Api;
 using Flow.Maui.Api.V2;
-using Flow.Maui.Devices;
 using Flow.Maui.Headset;
 using Flow.Maui.Localization;
 using Flow.Maui.Managers;

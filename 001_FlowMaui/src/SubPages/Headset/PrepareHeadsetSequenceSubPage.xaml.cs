@@ -230,7 +230,7 @@ namespace Flow.Maui.SubPages.Headset
         private async Task ShowNextPage()
         {
             var nextPage = new PrepareHeadsetSequenceSubPage(pageIndex + 1)
-                { StimulationSession = StimulationSession };
+                { StimulationSession = StimulationSession, OnlyTingle = OnlyTingle };
             await PresentActivitySubPage(nextPage);
         }
 

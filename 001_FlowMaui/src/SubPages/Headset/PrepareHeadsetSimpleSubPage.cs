@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Flow.Maui.Headset;
 using Flow.Maui.Localization;
-using Flow.Maui.Permissions;
 using Flow.Maui.Services;
 using Flow.Maui.Views;
 using Microsoft.AppCenter.Crashes;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Flow.Maui.Models;
-using Flow.Maui.SubPages.ChatBot.Activities;
 using Flow.Maui.Views;
 using Flow.Maui.Localization;
 using Flow.Maui.Views.Animation;

@@ -1,5 +1,3 @@
-using Flow.Maui.Classes;
-
 namespace Flow.Maui.SubPages.Licensing
 {
     public class ActivateHeadsetBaseSubPage : BaseSubPage

@@ -1,4 +1,3 @@
-using Flow.Maui.Helpers;
 using Flow.Maui.Localization;
 using Flow.Maui.Managers;
 using Flow.Maui.Views;

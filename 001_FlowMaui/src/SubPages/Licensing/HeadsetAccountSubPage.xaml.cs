@@ -11,6 +11,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using Localize = Flow.Maui.Services.Devices.Localize;
+using License = Flow.Maui.Services.Licensing.License;
 namespace Flow.Maui.SubPages.Licensing;
 
 public partial class HeadsetAccountSubPage : BaseSubPage
@@ -19,7 +20,7 @@ public partial class HeadsetAccountSubPage : BaseSubPage
 	private readonly Services.Licensing.ILicenseService licenseService;
 	private readonly IFlowDeviceService flowDeviceService;
 	private readonly IRouter router;
-	private readonly ILocalizationInterface localizationService;
+	private readonly ILocalize localizationService;
 	private License? currentLicense;
 	private IBrowser browser;
 	private ManageEditMemberViewModel viewModel = new ManageEditMemberViewModel();
@@ -30,7 +31,7 @@ public partial class HeadsetAccountSubPage : BaseSubPage
 		IFlowDeviceService flowDeviceService,
 		IRouter router,
 		IBrowser browser,
-		ILocalizationInterface localizationService
+		ILocalize localizationService
 	)
 	{
 		InitializeComponent();
@@ -40,6 +41,22 @@ public partial class HeadsetAccountSubPage : BaseSubPage
 		this.router = router;
 		this.browser = browser;
 		this.localizationService = localizationService;
+	}
+
+	public HeadsetAccountSubPage() : this(IPlatformApplication.Current!.Services)
+	{
+		Title = Lang.Settings_HeadsetAccountHeader;
+		ShowToolbarBackButton = true;
+	}
+
+	private HeadsetAccountSubPage(IServiceProvider services) : this(
+		services.GetRequiredService<Services.Licensing.ILicenseService>(),
+		services.GetRequiredService<IEcommerceService>(),
+		services.GetRequiredService<IFlowDeviceService>(),
+		services.GetRequiredService<IRouter>(),
+		services.GetRequiredService<IBrowser>(),
+		services.GetRequiredService<ILocalize>())
+	{
 	}
 
 	public override void OnReopen()
@@ -174,7 +191,7 @@ public partial class HeadsetAccountSubPage : BaseSubPage
 		var customer = await licenseService.GetLicenceCustomerAccountAsync(user.CustomerId);
 		if (customer.Exists == true)
 		{
-			await router.GoTo(NavigationLocator.Queue(nameof(AddMemberSubPage)));
+			await router.GoTo(NavigationLocator.Queue(nameof(AddHeadsetAccountMemberSubPage)));
 			return;
 		}
 
@@ -215,7 +232,7 @@ public partial class HeadsetAccountSubPage : BaseSubPage
 				++index;
 			}
 
-			var selectedDescription = await App.Current!.MainPage!.DisplayActionSheetAsync($"{Lang.AddInviteDialog_QrCodeDescription} {Lang.AddInviteDialog_Helper}", Lang.Dialogues_Back, Lang.Who_DialogOK, items);
+			var selectedDescription = await App.Current!.MainPage!.DisplayActionSheetAsync($"{Lang.AddInviteDialog_QrCodeDescription} {Lang.AddInviteDialog_Helper}", Lang.Dialogues_Back, Lang.Who_DialogOK, items.ToArray());
 			if (selectedDescription == Lang.Dialogues_Back || selectedDescription == null || selectedDescription.StartsWith("↓ "))
 			{
 				return;
@@ -251,9 +268,9 @@ public partial class HeadsetAccountSubPage : BaseSubPage
 				Lang.Dialogues_Back
 			);
 
-			if(model.Page?.GetType() == typeof(ActivateHeadsetPage))
+			if(model.Page?.GetType() == typeof(ActivateHeadsetSubPage))
 			{
-                await (App.Current?.Services?.GetService<IRouter>()!).RunPath(nameof(ActivateHeadsetPageStep2));
+                await (IPlatformApplication.Current?.Services?.GetService<IRouter>()!).RunPath(nameof(ActivateHeadsetSubPage));
 				continue;
 			}
 
@@ -262,7 +279,7 @@ public partial class HeadsetAccountSubPage : BaseSubPage
 			model.Page.Title = dialogueViewModel.Title;
 			dialogueViewModel.FlowDevice = model.FlowDevice;
 			Debug.WriteLine($"🗝️ 🗝️ dialogueViewModel📲 {dialogueViewModel.FlowDevice == null}");
-			result = (ActionSheetButtonLayout?)await Shell.Current.Navigation.ShowPopupAsync((new ManageMemberDialog(localizationService, model.Page!)
+			result = (ActionSheetButtonLayout?)await Navigation.ShowPopupAsync((new ManageMemberDialog(localizationService, model.Page!)
 			{
 				BindingContext = dialogueViewModel,
 			}));

@@ -1,5 +1,4 @@
 using Flow.Maui.Api;
-using Flow.Maui.Extensions;
 using Flow.Maui.Localization;
 using Flow.Maui.Models;
 using Flow.Maui.ViewModels;

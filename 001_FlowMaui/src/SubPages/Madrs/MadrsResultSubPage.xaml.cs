@@ -1,5 +1,3 @@
-using Flow.Maui.Content;
-using Flow.Maui.Helpers.Tracking;
 using Flow.Maui.Managers;
 using Flow.Maui.Models;
 using Flow.Maui.Utils;

@@ -77,7 +77,7 @@ public partial class Phq9QuestionSubPage
     
     CheckBox GetCheckbox(int index)
     {
-        if (FindByName<CheckBox>("CheckBox" + index) is { } targetBox)
+        if (this.FindByName<CheckBox>("CheckBox" + index) is { } targetBox)
             return targetBox;
         
         // Fall back to the default checkbox if no checkbox is found at given index

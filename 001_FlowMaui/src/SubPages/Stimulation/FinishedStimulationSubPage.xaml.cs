@@ -176,8 +176,8 @@ public partial class FinishedStimulationSubPage : BaseSubPage
 
     private DateTimeOffset GetSelectedDateTimeUtc()
     {
-        var  date = DatePicker.Date;
-        var time = TimePicker.Time;
+        var  date = DatePicker.Date ?? DateTime.Today;
+        var time = TimePicker.Time ?? TimeSpan.Zero;
         var localTime = new DateTime(date.Year, date.Month, date.Day, time.Hours, time.Minutes, 0).ToUniversalTime();
         var offsetTime = (DateTimeOffset)localTime;
         return offsetTime;

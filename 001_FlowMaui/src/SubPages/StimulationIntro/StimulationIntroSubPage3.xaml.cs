@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Flow.Maui.Extensions;
 using Flow.Maui.Views;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;

@@ -79,8 +79,8 @@ public partial class DateTimeChatInputView : BaseChatInputView
 
     private DateTime GetUtcDateTime()
     {
-        var date = DatePickerField.Date;
-        var time = TimePickerField.Time;
+        var date = DatePickerField.Date ?? DateTime.Today;
+        var time = TimePickerField.Time ?? TimeSpan.Zero;
         // Seconds are dropped: a pick of 14:30 becomes 14:30:00 local time before conversion to
         // UTC.
         var selectedDatetimeLocal = new DateTime(date.Year,

@@ -1,0 +1,5 @@
+namespace Flow.Maui.Managers;
+
+public class UserNotLoggedInException : Exception
+{
+}

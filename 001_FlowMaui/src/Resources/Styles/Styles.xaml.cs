@@ -1,0 +1,9 @@
+namespace Flow.Maui.Resources.Styles;
+
+public partial class Styles : ResourceDictionary
+{
+    public Styles()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Flow.Maui.ViewModels;
+
+public class CoursePlaceholderViewModel : BaseItemViewModel
+{
+    public CoursePlaceholderViewModel() : base(null)
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Flow.Maui.Views.Cells.Courses;
+
+public partial class CourseCell : ContentView
+{
+    public CourseCell()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,5 @@
+namespace Flow.Maui.Views;
+
+public class PlainTextEditor : Editor
+{
+}
