@@ -74,7 +74,7 @@ public partial class Api
 			("POST", ["license", "member", "remove"]) => throw MemberRefusal("remove"),
 			("POST", ["license", "member", "invite", "respond"]) =>
 				throw MemberRefusal((bool?)input["is_accepted"] == true ? "accept" : "decline"),
-			("GET", ["clinic", "patient"]) => Reply.Json(new { clinic_connections = u.Clinics.Select(ClinicConnectionJson) }),
+			("GET", ["clinic", "patient"]) => Reply.Json(new { clinic_connections = u.Clinics.Where(c => c.Status != "dismissed").Select(ClinicConnectionJson) }),
 			("POST", ["clinic", "patient"]) => AnswerClinic(u, input),
 			("GET", ["clinic", "clinician"]) => Reply.Json(new
 				{ clinic_connections = u.Email == (string?)content.Clinician["email"] ? new[] { ClinicianJson() } : Array.Empty<JObject>() }),

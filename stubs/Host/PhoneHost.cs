@@ -76,6 +76,7 @@ public static class PhoneHost
             var context = new MauiContext(new PhoneServices(mauiApp.Services, new AnimationManager(new UiTicker(uiThread))));
             var app = App = (Application)mauiApp.Services.GetRequiredService<IApplication>();
             app.Handler = new PhoneHandler(context);
+            IPlatformApplication.Current = new PhoneApplication(context.Services, app);
 
             var window = Window = (Window)((IApplication)app).CreateWindow(new ActivationState(context));
             window.DescendantAdded += (_, e) => Attach(e.Element, context);
@@ -99,6 +100,8 @@ public static class PhoneHost
     {
         if (ui == null)
             return;
+        // Transitions still running finish first: the app keeps their state in static fields.
+        Settle();
         ui.Invoke(() =>
         {
             if (Window != null)
@@ -120,12 +123,13 @@ public static class PhoneHost
         SetInternal(typeof(DeviceDisplay), "SetCurrent", new PhoneDisplay());
         SetInternal(typeof(FileSystem), "SetCurrent", new PhoneFileSystem(storage));
         SetInternal(typeof(Connectivity), "SetCurrent", new PhoneConnectivity());
+        SetInternal(typeof(FilePicker), "SetDefault", new PhoneFilePicker(storage));
         var launcher = new PhoneLauncher();
         SetInternal(typeof(Launcher), "SetDefault", launcher);
         SetInternal(typeof(Browser), "SetDefault", launcher);
         SetInternal(typeof(Share), "SetDefault", launcher);
         typeof(MainThread).GetMethod("SetCustomImplementation", Internal)!
-            .Invoke(null, [new Func<bool>(() => uiThread.IsCurrent), new Action<Action>(action => uiThread.Post(action))]);
+            .Invoke(null, [new Func<bool>(() => uiThread.IsCurrent), new Action<Action>(action => uiThread.ForCaller.Post(action))]);
         Akavache.BlobCache.Folder = storage;
     }
 

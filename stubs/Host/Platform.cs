@@ -22,6 +22,10 @@ namespace Flow.Maui.Host;
 /// thread's SynchronizationContext, so awaits in the app come back to it.</summary>
 sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
 {
+    // The UI thread whose app started the current work: set on the UI thread, it flows with the
+    // app's async work (tasks, timers). Work of an app that was stopped goes to its stopped thread
+    // and never runs, as it would die with the app's process on a phone.
+    static readonly AsyncLocal<UiThread?> owner = new();
     readonly PriorityQueue<Action, (long Due, long Order)> queue = new();
     readonly Thread thread;
     long order;
@@ -37,6 +41,9 @@ sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
     static long Now => Environment.TickCount64;
 
     public bool IsCurrent => Thread.CurrentThread == thread;
+
+    /// <summary>This UI thread, or the one of the app whose work calls it when that app was stopped.</summary>
+    public UiThread ForCaller => owner.Value ?? this;
 
     public void Post(Action action, long delayMs = 0)
     {
@@ -86,6 +93,7 @@ sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
     void Loop()
     {
         SetSynchronizationContext(this);
+        owner.Value = this;
         while (true)
         {
             Action action;
@@ -145,7 +153,7 @@ sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
 
     public IDispatcherTimer CreateTimer() => new UiTimer(this);
 
-    public IDispatcher? GetForCurrentThread() => this;
+    public IDispatcher? GetForCurrentThread() => ForCaller;
 }
 
 /// <summary>A dispatcher timer: ticks on the UI thread.</summary>
@@ -237,6 +245,13 @@ sealed class PhoneServices(IServiceProvider app, IAnimationManager animations) :
 
     public object GetRequiredKeyedService(Type serviceType, object? serviceKey) =>
         GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException($"No service {serviceType} for key {serviceKey}.");
+}
+
+/// <summary>The platform's application (IPlatformApplication.Current): the app and its services.</summary>
+sealed class PhoneApplication(IServiceProvider services, IApplication application) : IPlatformApplication
+{
+    public IServiceProvider Services => services;
+    public IApplication Application => application;
 }
 
 /// <summary>What a platform handler gives an element here: only the MauiContext.</summary>
@@ -604,6 +619,22 @@ sealed class PhoneFileSystem(string dataFolder) : IFileSystem
     public Task<Stream> OpenAppPackageFileAsync(string filename) => Task.FromResult<Stream>(File.OpenRead(Packaged(filename)));
 
     public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(File.Exists(Packaged(filename)));
+}
+
+/// <summary>The system file picker: an action sheet of the files in the phone's Download folder
+/// (under the data folder); copy a file there to pick it.</summary>
+sealed class PhoneFilePicker(string dataFolder) : IFilePicker
+{
+    public async Task<FileResult?> PickAsync(PickOptions? options = null)
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(dataFolder, "Download")).FullName;
+        var files = Directory.GetFiles(folder).Select(Path.GetFileName).Order().ToArray();
+        var chosen = await Application.Current!.Windows[0].Page!.DisplayActionSheet(options?.PickerTitle ?? "Choose a file", "Cancel", null, files!);
+        return files.Contains(chosen) ? new FileResult(Path.Combine(folder, chosen)) : null;
+    }
+
+    public async Task<IEnumerable<FileResult?>> PickMultipleAsync(PickOptions? options = null) =>
+        await PickAsync(options) is { } file ? [file] : [];
 }
 
 sealed class PhoneConnectivity : IConnectivity

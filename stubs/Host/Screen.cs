@@ -494,7 +494,10 @@ sealed class ScreenItem
                 time.Time = clock;
                 return "time set";
             case Slider slider when double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value):
+                // As a finger drags the thumb there.
+                ((ISlider)slider).DragStarted();
                 slider.Value = value;
+                ((ISlider)slider).DragCompleted();
                 return "slider set";
         }
         return "not a text field";

@@ -4,10 +4,9 @@ using Xunit;
 
 namespace Flow.Maui.Tests;
 
-[Collection(CoreTestApp.Collection)]
 public class ActivityChartsDatabaseTests
 {
-    public ActivityChartsDatabaseTests() => CoreTestApp.Start();
+    public ActivityChartsDatabaseTests() => TestApp.Start();
 
     [Fact]
     public void ADayIsKeptPerUser_WhileAMissingDayThrows()

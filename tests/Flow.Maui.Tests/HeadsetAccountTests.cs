@@ -1,31 +1,32 @@
+using Flow.Maui.Host;
 using Flow.Maui.SubPages.Licensing;
 using Microsoft.Maui.Controls;
 using Xunit;
 
 namespace Flow.Maui.Tests;
 
-/// <summary>
-/// Runs on the app started as the host starts it (issue 11): MauiProgram.CreateMauiApp() with
-/// IPlatformApplication.Current set (the page takes its services from it), App with its resources,
-/// a dispatcher, Essentials, the named font size service (FontSize="Micro"), and the FlowApi
-/// replacement at Config.MainApiUrl, which answers license/main/ without a licence.
-/// </summary>
+/// <summary>The headset account page of a logged-in user, whom the server gives no licence.</summary>
 public class HeadsetAccountTests
 {
-    [Fact(Skip = "needs the host's platform setup (issue 11)")]
-    public async Task OpeningThePageWithTheLicenceRefusedShowsNoPlanAndNoMembers()
+    [Fact]
+    public void OpeningThePageWithTheLicenceRefusedShowsNoPlanAndNoMembers()
     {
-        var page = new HeadsetAccountSubPage();
-        page.OnAppeared();
+        TestApp.LoggedIn();
+        var page = PhoneHost.OnUi(() =>
+        {
+            var opened = new HeadsetAccountSubPage();
+            opened.OnAppeared();
+            return opened;
+        });
+        PhoneHost.Settle();
 
-        var plan = page.FindByName<Frame>("PlanFrame");
-        var members = page.FindByName<Frame>("MembersFrame");
-        for (var tries = 0; (plan.IsVisible || members.IsVisible) && tries < 100; tries++)
-            await Task.Delay(100);
-
-        Assert.False(plan.IsVisible);
-        Assert.False(members.IsVisible);
-        Assert.False(page.FindByName<Frame>("SubscriptionPausedFrame").IsVisible);
-        Assert.False(page.FindByName<Frame>("TooManyMembersFrame").IsVisible);
+        PhoneHost.OnUi(() =>
+        {
+            Assert.False(page.FindByName<Frame>("PlanFrame").IsVisible);
+            Assert.False(page.FindByName<Frame>("MembersFrame").IsVisible);
+            Assert.False(page.FindByName<Frame>("SubscriptionPausedFrame").IsVisible);
+            Assert.False(page.FindByName<Frame>("TooManyMembersFrame").IsVisible);
+            return 0;
+        });
     }
 }

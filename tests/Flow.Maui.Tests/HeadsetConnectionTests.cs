@@ -1,4 +1,8 @@
+using System.Net;
+using System.Net.Sockets;
+using Flow.Maui.Api.V2;
 using Flow.Maui.Headset;
+using Flow.Maui.Host;
 using Flow.Maui.Managers;
 using Flow.Maui.Views;
 using Xunit;
@@ -7,10 +11,9 @@ using State = Flow.Maui.Headset.HeadsetConnectionHelper.HeadsetConnectionState;
 namespace Flow.Maui.Tests;
 
 /// <summary>The connection helper's paths on the app's MockHeadset.</summary>
-[Collection(CoreTestApp.Collection)]
 public class HeadsetConnectionTests
 {
-    readonly AppManager app = CoreTestApp.Start();
+    readonly AppManager app = TestApp.Start();
 
     [Fact]
     public async Task ConnectHeadset_ScansAndConnects_AndSkipsBothOnceConnected()
@@ -30,8 +33,25 @@ public class HeadsetConnectionTests
     {
         await app.Headset.Disconnect();
         HeadsetConnectionHelper? used = null;
-
-        var states = await Connect(helper => { used = helper; return helper.ConnectAndInitHeadset(); }, expected: false);
+        var served = app.MainApiClient;
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var unserved = new MainApiClient($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/");
+        probe.Stop();
+        var client = typeof(AppManager).GetProperty(nameof(AppManager.MainApiClient))!;
+        client.SetValue(app, unserved);
+        List<State> states;
+        try
+        {
+            var connecting = Connect(helper => { used = helper; return helper.ConnectAndInitHeadset(); }, expected: false);
+            // The app shows the error in an alert and goes on once it is closed.
+            await Task.Run(() => { TestApp.WaitFor("-- alert"); PhoneHost.Back(); });
+            states = await connecting;
+        }
+        finally
+        {
+            client.SetValue(app, served);
+        }
 
         Assert.Equal([State.Scanning, State.Connecting, State.Initializing, State.Done], states);
         Assert.True(used!.IsUnexpectedError);

@@ -1,5 +1,4 @@
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 using Flow.Maui.Api.V2;
 using Flow.Maui.Managers;
@@ -10,10 +9,9 @@ using Xunit;
 namespace Flow.Maui.Tests;
 
 /// <summary>Reminders of the schedule and the background stimulation notification.</summary>
-[Collection(CoreTestApp.Collection)]
 public class ScheduleReminderTests
 {
-    readonly AppManager app = CoreTestApp.Start();
+    readonly AppManager app = TestApp.Start();
 
     NotificationService Center => (NotificationService)LocalNotificationCenter.Current;
 
@@ -24,10 +22,9 @@ public class ScheduleReminderTests
         var completed = new ScheduleItemModel { id = "rem2", Remind = true, Completed = true, DateScheduled = DateTimeOffset.Now.AddDays(1) };
         var silent = new ScheduleItemModel { id = "rem3", Remind = false, DateScheduled = DateTimeOffset.Now.AddDays(1) };
 
-        // The handler of ScheduleManager.ScheduleUpdated; it uses nothing of the App instance.
-        var appInstance = RuntimeHelpers.GetUninitializedObject(typeof(App));
+        // The handler of ScheduleManager.ScheduleUpdated.
         var updateReminders = typeof(App).GetMethod("AttemptUpdateReminders", BindingFlags.Instance | BindingFlags.NonPublic)!;
-        await (Task<bool>)updateReminders.Invoke(appInstance, [new ScheduleResponseModel { ScheduleItems = [due, completed, silent] }])!;
+        await (Task<bool>)updateReminders.Invoke(App.Instance, [new ScheduleResponseModel { ScheduleItems = [due, completed, silent] }])!;
 
         Assert.True(Center.Requests.TryGetValue(NotificationId(due), out var reminder));
         Assert.Equal("Stimulate", reminder.Title);

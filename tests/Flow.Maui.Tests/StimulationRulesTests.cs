@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Reactive.Linq;
-using Akavache;
 using Flow.Maui.Headset;
 using Flow.Maui.Managers;
 using Flow.Maui.Models;
@@ -9,12 +8,9 @@ using Xunit;
 namespace Flow.Maui.Tests;
 
 /// <summary>The day's 30-minute budget, its events and its safeguard, on the app's MockHeadset.</summary>
-[Collection(CoreTestApp.Collection)]
 public class StimulationRulesTests
 {
-    const string EventLogKey = "event-log-unsynced";
-
-    readonly AppManager app = CoreTestApp.Start();
+    readonly AppManager app = TestApp.LoggedIn();
 
     UserSettings Settings => app.UserManager.CurrentUserSettings;
 
@@ -35,31 +31,33 @@ public class StimulationRulesTests
     }
 
     [Fact]
-    public async Task PausingEndsTheStretch_ChargesItToTheBudget_AndStoresItsEvent()
+    public async Task PausingEndsTheStretch_ChargesItToTheBudget_AndSendsItsEvent()
     {
         Settings.StimulatedSecondsToday = 0;
-        await BlobCache.LocalMachine.InsertObject(EventLogKey, new List<EventModel>());
+        int StimulatedTime() => (int)TestApp.Api(HttpMethod.Get, "profile/", TestApp.User)["stimulated_time"]!;
+        int before = StimulatedTime();
         await ConnectWithUserDetected();
         app.InitNewStimulationSession();
         var session = app.CurrentStimulationSession!;
         try
         {
             await session.Start();
-            await CoreTestApp.WaitUntil(() => session.State == StimulationSessionState.RampingUp);
+            await TestApp.WaitUntil(() => session.State == StimulationSessionState.RampingUp);
             await Task.Delay(2000);
             await session.PauseStimulation(StimulationSessionPausedSource.StimulationButton);
 
             // The mock headset ramps down for 15 s.
-            await CoreTestApp.WaitUntil(() => session.State == StimulationSessionState.Paused, 25);
+            await TestApp.WaitUntil(() => session.State == StimulationSessionState.Paused, 25);
             Assert.InRange(session.SecondsLeft, 1800 - 4, 1800 - 1.5);
             Assert.Equal(StimulationSessionPausedSource.StimulationButton, session.StimulationPausingSource);
 
-            var events = await BlobCache.LocalMachine.GetObject<List<EventModel>>(EventLogKey);
-            var stimulation = Assert.Single(events);
-            Assert.Equal(EventModel.EventTypes.STIMULATION, stimulation.type);
-            Assert.Equal(CoreTestApp.UserId, stimulation.user);
-            Assert.InRange(stimulation.value, 1.5f, 4f);
-            Assert.Equal(DateTimeKind.Utc, DateTime.Parse(stimulation.date_logged, null, DateTimeStyles.RoundtripKind).Kind);
+            // The stimulation event reached the server (it sums whole seconds), as the user's own.
+            await TestApp.WaitUntil(() => StimulatedTime() > before);
+            Assert.InRange(StimulatedTime() - before, 1, 4);
+            var made = app.StimulationEventsManager.CreateStimulationEvent(2);
+            Assert.Equal(EventModel.EventTypes.STIMULATION, made.type);
+            Assert.Equal(app.UserManager.CurrentUser.Id, made.user);
+            Assert.Equal(DateTimeKind.Utc, DateTime.Parse(made.date_logged, null, DateTimeStyles.RoundtripKind).Kind);
             Assert.Null(Settings.CurrentStimulationEventBackup);
         }
         finally
@@ -79,10 +77,10 @@ public class StimulationRulesTests
         try
         {
             await session.Start();
-            await CoreTestApp.WaitUntil(() => session.State == StimulationSessionState.RampingUp);
+            await TestApp.WaitUntil(() => session.State == StimulationSessionState.RampingUp);
             session.StimulationTimer.Stop();
 
-            await CoreTestApp.WaitUntil(() => app.Headset.IsRampingDown, 5);
+            await TestApp.WaitUntil(() => app.Headset.IsRampingDown, 5);
             Assert.NotEqual(StimulationSessionPausedSource.Timer, session.StimulationPausingSource);
 
             // The ramp-down starts a read of the headset button; a disconnection during that read
@@ -101,6 +99,6 @@ public class StimulationRulesTests
         if (!headset.IsConnected)
             Assert.True(await headset.Connect(new BasePeripheral { Id = "ABC" }));
         await headset.StartWaitingForElectrodes();
-        await CoreTestApp.WaitUntil(() => headset.StimulationStatus == HeadsetStimulationStatus.UserDetected);
+        await TestApp.WaitUntil(() => headset.StimulationStatus == HeadsetStimulationStatus.UserDetected);
     }
 }

@@ -5,7 +5,6 @@ using Flow.Maui.Views.Cells.StimulationSchedule;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.SkiaSharpView;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Graphics;
 using Xunit;
 using Filter = Flow.Maui.ViewModels.MadrsFiltersViewModel.Filter;
 
@@ -16,29 +15,9 @@ namespace Flow.Maui.Tests;
 /// when it counts as today, which session a course starts, the MADRS filters and the points and
 /// scales of both charts, and what each schedule slot shows and does.
 /// </summary>
-[Collection(CoreTestApp.Collection)]
 public class ViewModelRulesTests
 {
     static DateTimeOffset Local(int month, int day) => new(new DateTime(2024, month, day, 12, 0, 0));
-
-    /// <summary>The resources the view models and the schedule cell read, where the app has not
-    /// provided them.</summary>
-    static void UseResources()
-    {
-        Application.Current ??= new Application();
-        var resources = Application.Current.Resources;
-        string[] colours =
-        [
-            "DefaultBackgroundColorLight", "DefaultBackgroundColorDark", "TwilightGreyColor", "FlowYellowLightColor",
-            "FlowGreenDarkColor", "PaleTealColor", "FlowBlueLightColor", "MadrsScreenDarkColor", "MadrsMoodColor",
-            "MadrsFeelingsOfUneaseColor", "MadrsSleepColor", "MadrsAppetiteColor", "MadrsAbilityToConcentrateColor",
-            "MadrsInitiativeColor", "MadrsEmotionalInvolvementColor", "MadrsPessimismColor", "MadrsZestForLifeColor"
-        ];
-        foreach (var key in colours.Where(key => !resources.ContainsKey(key)))
-            resources[key] = Colors.Gray;
-        foreach (var key in new[] { "TextLabelTwilight14", "BrandonHeading", "BoldBrandonHeading" }.Where(key => !resources.ContainsKey(key)))
-            resources[key] = new Style(typeof(Label));
-    }
 
     [Theory]
     [InlineData("find-clinician-support", typeof(FindAClinicianItemViewModel))]
@@ -109,8 +88,7 @@ public class ViewModelRulesTests
     [Fact]
     public void MadrsPlot_DrawsTheAnsweredScoresOfTheChosenFilters()
     {
-        CoreTestApp.Start();
-        UseResources();
+        TestApp.Start();
         var plot = new MadrsPlotViewModel(
         [
             new MadrsResultModel { Datetime = Local(1, 1), TotalScore = 30, Scores = [4, 4, 3, 3, 3, 3, 3, 3, 4] },
@@ -131,7 +109,7 @@ public class ViewModelRulesTests
     [Fact]
     public void StimulationPlot_ScalesToTheTallestScheduledWeekShown()
     {
-        UseResources();
+        TestApp.Start();
         var plot = new StimulationPlotViewModel(
         [
             new ProfileStimulationWeekModel { WeekStartDate = Local(1, 1), SessionsCompleted = 3, SessionsMissed = 1 },
@@ -148,8 +126,7 @@ public class ViewModelRulesTests
     [Fact]
     public void ScheduleWeek_FillsItsSlotsWithTheSessionsInOrder()
     {
-        CoreTestApp.Start();
-        UseResources();
+        TestApp.Start();
         var week = new StimulationScheduleWeekModel
         {
             WeekStartDate = Local(1, 1),
@@ -166,8 +143,7 @@ public class ViewModelRulesTests
     [Fact]
     public void ScheduleSession_OnlyTodaysWaitingSessionStartsAStimulation()
     {
-        var app = CoreTestApp.Start();
-        UseResources();
+        var app = TestApp.Start();
         int starts = 0;
         EventHandler count = (_, _) => starts++;
         app.StimulationButtonClicked += count;

@@ -68,6 +68,8 @@ public partial class StimulationResetAvailablePopup : BaseSubPage
         {
             string overviewItemType = "stimulation-reset-available-alert";
             await App.AppManager.MainApiClient.DismissOverviewItem(overviewItemType);
+            // The home page reloads the overview when the popup closes: not the cached one with this alert.
+            App.AppManager.UserManager.OverviewCacher.InvalidateCache();
         }
         catch (Exception ex)
         {

@@ -12,7 +12,7 @@ public class CameraMirrorView : ContentView
 {
     public void StartCamera()
     {
-        if (Handler == null)
+        if (Handler?.PlatformView == null)
         {
             Content = new Label
             {
