@@ -90,7 +90,7 @@ public class ContentJobTests
         PhoneHost.Tap("Courses");
         PhoneHost.Tap(TestApp.WaitFor("Home"));
         await TestApp.WaitUntil(() => !PhoneHost.Screen().Contains("/ Welcome"));
-        PhoneHost.Tap(After("Activation progress", "toolbar_close_button.png"));
+        PhoneHost.Tap(After(TestApp.WaitFor("Activation progress"), "toolbar_close_button.png"));
         await TestApp.WaitUntil(() => !Recommended(user).Contains("activation-progress"));
         Assert.DoesNotContain("Activation progress", PhoneHost.Screen());
     }
