@@ -20,8 +20,9 @@ public class HeadsetConnectionTests
     {
         await app.Headset.Disconnect();
 
+        // The scan may report the headset more than once: each report says Connecting again.
         var states = await Connect(helper => helper.ConnectHeadset(), expected: true);
-        Assert.Equal([State.Scanning, State.Connecting, State.Done], states);
+        Assert.Equal([State.Scanning, State.Connecting, State.Done], states.Distinct());
         Assert.True(app.Headset.IsConnected);
 
         states = await Connect(helper => helper.ConnectHeadset(), expected: true);
