@@ -3,13 +3,15 @@ using Flow.Maui.Models;
 using Flow.Maui.SubPages.Madrs;
 using Flow.Maui.Tests.Jobs;
 using Flow.Maui.ViewModels;
+using LiveChartsCore.SkiaSharpView.Drawing.Geometries;
+using LiveChartsCore.SkiaSharpView.SKCharts;
 using Xunit;
 
 namespace Flow.Maui.Tests;
 
 /// <summary>
 /// The rules under the questionnaire and progress jobs: which activation progress page a card
-/// leads to, the progress page's score labels and date window, where the MADRS result page goes
+/// leads to, the progress page's score labels, date window and chart axes, where the MADRS result page goes
 /// on, and that a changed MADRS answer is the one sent.
 /// </summary>
 public class QuestionnaireRulesTests
@@ -73,6 +75,24 @@ public class QuestionnaireRulesTests
             progress.ForwardCommand.Execute(null);
         Assert.Equal(DateTime.Now, progress.LastDateShown, TimeSpan.FromSeconds(5));
         Assert.Equal(TimeSpan.FromDays(30.4375), progress.LastDateShown - progress.FirstDateShown);
+    }
+
+    [Fact]
+    public void Progress_OverAMonthLabelsEachWeeklySeparatorAndDrawsWeekWideColumns()
+    {
+        TestApp.Start();
+        var week = new ProfileStimulationWeekModel { WeekStartDate = DateTime.Now.AddDays(-7), SessionsCompleted = 3 };
+        var progress = PhoneHost.OnUi(() => new TreatmentProgressViewModel([Result(DateTime.Now.AddDays(-60), 30), Result(DateTime.Now, 18)], [week]));
+        progress.Show1MonthCommand.Execute(null);
+
+        var labels = progress.MadrsPlot.XSeparators.Select(progress.MadrsPlot.XAxis[0].Labeler).ToList();
+        Assert.Equal(5, labels.Distinct().Count());
+
+        var plot = progress.StimulationPlot;
+        var chart = new SKCartesianChart { Width = 400, Height = 200, Series = plot.Series, XAxes = plot.XAxis, YAxes = plot.YAxis, DrawMargin = plot.DrawMargin };
+        chart.GetImage().Dispose();
+        var column = (RoundedRectangleGeometry)plot.Series[1].Fetch(chart.CoreChart).Single().Context.Visual!;
+        Assert.InRange(column.Width, 10, 14);
     }
 
     [Fact]
