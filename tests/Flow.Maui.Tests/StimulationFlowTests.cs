@@ -122,6 +122,8 @@ public class StimulationFlowTests
 
         PhoneHost.Tap("Done");
         await TestApp.WaitUntil(() => Rating() == 4);
+        // The thank-you page closes itself and the page under it: not over the next test's pages.
+        await TestApp.WaitUntil(() => !PhoneHost.Screen().Contains("Your answer helps us support you"));
     }
 
     [Theory]

@@ -180,7 +180,11 @@ public partial class ChatSubPage : BaseSubPage
         AddAnswerView(message);
     }
 
-    void AddAnswerView(UserMessageModel message)
+    /// <summary>
+    /// An answer just sent with no option (a video watched to its end) counts as the message's one
+    /// option, as the server stores it and a resumed session shows it.
+    /// </summary>
+    void AddAnswerView(UserMessageModel message, bool sent = false)
     {
         var answer = message.ResponseValue switch
         {
@@ -188,7 +192,7 @@ public partial class ChatSubPage : BaseSubPage
             DatetimeResponseValueModel datetime => datetime.Datetime.ToLocalTime().ToString("g"),
             _ when message.SelectedOptions?.Count > 1 =>
                 string.Format(Lang.ChatResponseViewModel_RenderText__0__options_selected, message.SelectedOptions.Count),
-            _ => message.SelectedOption?.text,
+            _ => message.SelectedOption?.text ?? (sent && message.Options?.Count == 1 ? message.Options[0].text : null),
         };
         if (answer == null) return;
 
@@ -344,7 +348,7 @@ public partial class ChatSubPage : BaseSubPage
         ClearInput();
 
         var answerViewsIndex = MessagesLayout.Count;
-        AddAnswerView(message);
+        AddAnswerView(message, sent: true);
         try
         {
             await session.RespondToMessage(message);

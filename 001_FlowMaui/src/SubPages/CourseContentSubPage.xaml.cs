@@ -1,4 +1,5 @@
 using Acr.UserDialogs;
+using Flow.Maui.Api.V2;
 using Flow.Maui.Localization;
 using Flow.Maui.ViewModels;
 using Flow.Maui.Views;
@@ -8,7 +9,8 @@ namespace Flow.Maui.SubPages;
 
 /// <summary>
 /// One course: its description, its sessions, and a button that starts the next session in the
-/// chat. The CourseContentViewModel arrives as BindingContext.
+/// chat. The CourseContentViewModel arrives as BindingContext and is renewed from the program each
+/// time the page appears.
 /// </summary>
 public partial class CourseContentSubPage : BaseSubPage
 {
@@ -27,6 +29,30 @@ public partial class CourseContentSubPage : BaseSubPage
 
         Title = viewModel.CourseModel.Title;
         StartButton.IsVisible = viewModel.NextSession != null;
+    }
+
+    /// <summary>
+    /// Shows the course as the program now stands, e.g. after one of its sessions was finished.
+    /// </summary>
+    public override async void OnAppeared()
+    {
+        base.OnAppeared();
+
+        await App.AppManager.UserManager.BehaviouralTherapyProgramCacher.LoadResponse(ShowCourse, (program, isUpdated) =>
+        {
+            if (isUpdated != false) ShowCourse(program);
+        });
+    }
+
+    void ShowCourse(BehaviouralTherapyProgramResponseModel? program)
+    {
+        if (BindingContext is not CourseContentViewModel viewModel) return;
+
+        var course = program?.Courses?.FirstOrDefault(courseModel => courseModel.Title == viewModel.CourseModel.Title);
+        if (course != null)
+        {
+            BindingContext = new CourseContentViewModel(course) { IsDisabled = program!.HomeHasMandatoryItem };
+        }
     }
 
     async void StartButton_Clicked(object? sender, EventArgs e)

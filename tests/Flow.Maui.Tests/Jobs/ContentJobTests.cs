@@ -139,6 +139,28 @@ public class ContentJobTests
     }
 
     [Fact]
+    public void Courses_ASessionFinishedFromTheCoursePage_MovesItsStartOn()
+    {
+        LogInAfter("1");
+        PhoneHost.Tap("Courses");
+        PhoneHost.Tap(TestApp.WaitFor("Understanding low mood"));
+        TestApp.WaitFor("2 sessions");
+        PhoneHost.Tap("Start");
+        TestApp.WaitFor("( ) Watch the film");
+        PhoneHost.Tap("Watch the film");
+        TestApp.WaitFor("( ) Poor sleep");
+        PhoneHost.Tap("Poor sleep");
+        PhoneHost.Tap("send_icon.png");
+        TestApp.WaitFor("Close", 30);
+        PhoneHost.Settle(); // the finished page has slid in
+        PhoneHost.Tap("Close");
+
+        TestApp.WaitFor("[Continue]");
+        PhoneHost.Tap("Continue");
+        TestApp.WaitFor("Let's try the headset");
+    }
+
+    [Fact]
     public async Task Job10_Archive_OpensFinishedSessionsReadOnly_AndItsVideosInTheYouTubePage()
     {
         LogInAfter("1");
@@ -252,6 +274,7 @@ public class ContentJobTests
         PhoneHost.Type(Item(TestApp.WaitFor("slider")), "1");
 
         TestApp.WaitFor("Which of these have you noticed lately?");
+        Assert.Contains("> Watch the film", PhoneHost.Screen()); // the reply, as a resumed session shows it
         var messages = TestApp.Api(HttpMethod.Get, $"treatment_session/{Resumable(user, "2")}/", user)["messages"]!;
         Assert.Equal("watched", (string?)messages[2]!["response_options"]![0]!["key"]);
     }

@@ -84,6 +84,8 @@ public class StimulationJobTests
         PhoneHost.Tap("Next");
 
         await TestApp.WaitUntil(() => (int?)Stored(user)["features"]!["rate-stimulation"]?["value"]?["rating"] == 2);
+        // The thank-you page closes itself and the page under it: not over the next test's pages.
+        await TestApp.WaitUntil(() => !PhoneHost.Screen().Contains("Your answer helps us support you"));
     }
 
     [Fact]
