@@ -11,8 +11,8 @@ namespace Flow.Maui.Tests;
 
 /// <summary>
 /// The rules under the questionnaire and progress jobs: which activation progress page a card
-/// leads to, the progress page's score labels, date window and chart axes, where the MADRS result page goes
-/// on, and that a changed MADRS answer is the one sent.
+/// leads to, the progress page's score labels, date window and chart axes, where the MADRS result
+/// page goes on, and that a changed MADRS answer is the one sent.
 /// </summary>
 public class QuestionnaireRulesTests
 {
