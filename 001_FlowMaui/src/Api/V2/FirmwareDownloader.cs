@@ -20,7 +20,7 @@ public class FirmwareDownloader
     public async Task DownloadFirmware(FirmwareUpdateModel firmwareUpdateModel, string targetFilename)
     {
         try {
-            var httpClient = new System.Net.Http.HttpClient {Timeout = TimeSpan.FromSeconds(15)};
+            using var httpClient = new System.Net.Http.HttpClient {Timeout = TimeSpan.FromSeconds(15)};
             var authHeader = new AuthenticationHeaderValue("Token", this.authToken);
             httpClient.DefaultRequestHeaders.Authorization = authHeader;
 
