@@ -143,6 +143,8 @@ namespace Flow.Maui
 			try
 			{
 				byte[] idBytes = Encoding.ASCII.GetBytes(scheduleItem.id);
+				if (idBytes.Length < sizeof(int))
+					Array.Resize(ref idBytes, sizeof(int));
 				int integerId = BitConverter.ToInt32(idBytes, 0);
 
 				NotificationRequest notification = new NotificationRequest
