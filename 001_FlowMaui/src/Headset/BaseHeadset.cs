@@ -384,6 +384,10 @@ namespace Flow.Maui.Headset
             DeviceSerialNumber = await ReadDeviceSerialNumber();
             DeviceFirmwareRevision = await ReadDeviceFirmwareRevision();
             BatteryLevel = await ReadBatteryLevel();
+            if (!IsPeripheralConnected())
+            {
+                return;
+            }
             DisconnectReason = null;
             IsConnected = true;
             App.AppManager.TrackingManager.TrackHeadsetConnected(DeviceSerialNumber, DeviceModelName);
@@ -395,7 +399,7 @@ namespace Flow.Maui.Headset
             IsDisconnecting = false;
             IsConnected = false;
             disconnectWhenTakenOff = false;
-            if (IsStimulating)
+            if (IsStimulating && !IsRampingDown)
             {
                 NotifyStimulationStopped();
             }
@@ -601,7 +605,10 @@ namespace Flow.Maui.Headset
             byte[] bytes = new byte[1];
             bytes[0] = (byte)setting;
             bool written = false;
-            waitForSettingReadCompletions[setting] = new TaskCompletionSource<float>();
+            if (!waitForSettingReadCompletions.TryGetValue(setting, out var pendingRead) || pendingRead == null || pendingRead.Task.IsCompleted)
+            {
+                waitForSettingReadCompletions[setting] = new TaskCompletionSource<float>();
+            }
             Task<float> readCompletion = waitForSettingReadCompletions[setting].Task;
             try
             {
@@ -614,8 +621,14 @@ namespace Flow.Maui.Headset
 
             if (written)
             {
-                await readCompletion;
-                value = readCompletion.Result;
+                if (await Task.WhenAny(readCompletion, Task.Delay(READ_TIMEOUT)) == readCompletion)
+                {
+                    value = await readCompletion;
+                }
+                else
+                {
+                    HandleReadWriteException(new ReadWriteException("Timed out reading setting: " + setting.ToString()));
+                }
             } else {
                 HandleReadWriteException(new ReadWriteException("Failed to read setting: " + setting.ToString()));
             }
@@ -662,9 +675,13 @@ namespace Flow.Maui.Headset
 
         public async Task<HeadsetStimulationStatus> WaitForStatusChange()
         {
-            waitForStatusChangeCompletion = new TaskCompletionSource<HeadsetStimulationStatus>();
+            if (waitForStatusChangeCompletion == null)
+            {
+                waitForStatusChangeCompletion = new TaskCompletionSource<HeadsetStimulationStatus>();
+            }
             Task<HeadsetStimulationStatus> t = waitForStatusChangeCompletion.Task;
             await t;
+            waitForStatusChangeCompletion = null;
             return t.Result;
         }
 
@@ -693,6 +710,7 @@ namespace Flow.Maui.Headset
                 status = await ReadStimulationStatus();
                 if (status == HeadsetStimulationStatus.Idle)
                 {
+                    waitForStatusChangeCompletion = new TaskCompletionSource<HeadsetStimulationStatus>();
                     await WriteStimulationStatus(HeadsetStimulationStatus.SelfDiagnostic);
                     status = await WaitForStatusChange();
                     if (status == HeadsetStimulationStatus.SelfDiagnostic)
@@ -747,6 +765,7 @@ namespace Flow.Maui.Headset
                 status = await ReadStimulationStatus();
                 if (status == HeadsetStimulationStatus.ElectrodesDetected)
                 {
+                    waitForStatusChangeCompletion = new TaskCompletionSource<HeadsetStimulationStatus>();
                     await WriteStimulationStatus(HeadsetStimulationStatus.WaitForUser);
                     status = await WaitForStatusChange();
                 }
@@ -938,9 +957,9 @@ namespace Flow.Maui.Headset
         public async Task<float> IncreaseTargetCurrent()
         {
             float targetCurrent = await ReadSetting(HeadsetSetting.TargetCurrent);
-            targetCurrent += 0.0001f;
-            if (targetCurrent <= MAX_CURRENT_LIMIT + 0.000001f)
+            if (targetCurrent + 0.0001f <= MAX_CURRENT_LIMIT + 0.000001f)
             {
+                targetCurrent += 0.0001f;
                 await WriteSetting(HeadsetSetting.TargetCurrent, targetCurrent);
             }
             return targetCurrent;
@@ -1017,7 +1036,7 @@ namespace Flow.Maui.Headset
         {
             Console.WriteLine(readWriteException.Message);
             Console.WriteLine(readWriteException.StackTrace);
-            if (!IsConnected || IsDisconnecting)
+            if (!IsPeripheralConnected() || IsDisconnecting)
             {
                 // We will get strange errors when we have disconnected while writing or reading a characteristic. We're just ignoring them. 
                 return;
