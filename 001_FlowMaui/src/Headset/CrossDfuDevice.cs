@@ -51,6 +51,8 @@ namespace Flow.Maui.Headset
             bool connected = await dfuDiscoveredSemaphore.WaitAsync(dfuDiscoveryTimeout);
             if (!connected) /* Timeout while waiting for connection. */
             {
+                CrossBluetoothLE.Current.Adapter.DeviceDiscovered -= Adapter_DeviceDiscovered;
+                await CrossBluetoothLE.Current.Adapter.StopScanningForDevicesAsync();
                 throw new DfuDeviceNotDiscoveredException("Timeout while discovering Flow DFU device");
             }
         }
@@ -68,7 +70,8 @@ namespace Flow.Maui.Headset
         private void Adapter_DeviceDiscovered(object sender, Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs e)
         {
             InitDevice(e.Device);
-            dfuDiscoveredSemaphore.Release();
+            if (!string.IsNullOrEmpty(deviceAddress) && dfuDiscoveredSemaphore.CurrentCount == 0)
+                dfuDiscoveredSemaphore.Release();
         }
 
         private void InitDevice(IDevice device)
