@@ -345,7 +345,7 @@ namespace Flow.Maui.Headset
                 connectedDevice = device;
                 await OnConnected();
 
-                return true;
+                return IsConnected;
             }
             catch (System.Exception)
             {
@@ -353,6 +353,18 @@ namespace Flow.Maui.Headset
                 if (connectedDevice != null)
                 {
                     DisconnectBle();
+                }
+                else
+                {
+                    foreach (var entry in characteristics)
+                    {
+                        entry.Value.ValueUpdated -= OnCharacteristicValueUpdated;
+                    }
+                    characteristics.Clear();
+                    if (device.State == DeviceState.Connected)
+                    {
+                        Adapter.DisconnectDeviceAsync(device);
+                    }
                 }
                 return false;
             }
@@ -392,7 +404,7 @@ namespace Flow.Maui.Headset
 
         private void Adapter_DeviceDisconnected(object? sender, Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs e)
         {
-			DisconnectReason = HeadsetDisconnectReason.App;
+			DisconnectReason = IsBluetoothAvailable() ? HeadsetDisconnectReason.App : HeadsetDisconnectReason.ConnectionLost;
 			OnDeviceDisconnect();
 		}
         private void Adapter_DeviceConnectionLost(object? sender, Plugin.BLE.Abstractions.EventArgs.DeviceErrorEventArgs e)
