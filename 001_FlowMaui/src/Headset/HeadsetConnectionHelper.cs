@@ -47,6 +47,8 @@ public class HeadsetConnectionHelper : IDisposable
     public void Dispose()
     {
         headset.ConnectableDeviceDiscovered -= Headset_ConnectableDeviceDiscovered;
+        checkBluetoothTimer?.Stop();
+        headsetScanningTimer?.Stop();
     }
 
     public async Task<bool> ConnectAndInitHeadset()
@@ -100,7 +102,12 @@ public class HeadsetConnectionHelper : IDisposable
             {
                 await StartBluetoothWaitingLoop();
 
-                await bluetoothWaitingCompletion.Task;
+                bool isBluetoothReady = await bluetoothWaitingCompletion.Task;
+                if (!isBluetoothReady)
+                {
+                    ConnectionStateChanged?.Invoke(HeadsetConnectionState.Done, "");
+                    return false;
+                }
             }
         }
 
