@@ -15,6 +15,8 @@ public class MockHeadset : BaseHeadset
 
     private CancellationTokenSource stateTransitionCancellationTokenSource;
 
+    private IDisposable notificationsSubscription;
+
     MockDfuDevice dfuDevice;
 
     public MockHeadset()
@@ -43,8 +45,6 @@ public class MockHeadset : BaseHeadset
             if (!settingsValues.ContainsKey(setting))
                 settingsValues.Add(setting, 0);
         }
-
-        SendNotifications();
     }
 
     private short MeasuredCurrentBuffer
@@ -169,6 +169,7 @@ public class MockHeadset : BaseHeadset
     {
         await Task.Delay(1000);
         isPeripheralConnected = true;
+        SendNotifications();
         await OnConnected();
         return true;
     }
@@ -182,6 +183,9 @@ public class MockHeadset : BaseHeadset
     protected override void DisconnectBle()
     {
         stateTransitionCancellationTokenSource?.Cancel();
+
+        notificationsSubscription?.Dispose();
+        notificationsSubscription = null;
 
         DiscoveredConnectableDevices.Clear();
         MeasuredCurrentBuffer = 0;
@@ -253,7 +257,8 @@ public class MockHeadset : BaseHeadset
 
     void SendNotifications()
     {
-        Observable.Interval(TimeSpan.FromMilliseconds(1000)).Subscribe(
+        notificationsSubscription?.Dispose();
+        notificationsSubscription = Observable.Interval(TimeSpan.FromMilliseconds(1000)).Subscribe(
               (b) =>
               {
                   if (isPeripheralConnected)
