@@ -24,6 +24,7 @@ namespace Flow.Maui.Managers
         // Events
         bool hasStoredStimulationEvent;
         bool isSyncing = false;
+        private readonly SemaphoreSlim cacheLock = new SemaphoreSlim(1, 1);
         List<int> resistances = new List<int>();
         List<short> currents = new List<short>();
 
@@ -105,6 +106,8 @@ namespace Flow.Maui.Managers
         {
             SyncEvents();
             hasStoredStimulationEvent = false;
+            resistances = new List<int>();
+            currents = new List<short>();
         }
 
         async void Headset_StimulationStopped()
@@ -149,18 +152,26 @@ namespace Flow.Maui.Managers
         }
         async Task StoreStimulationEvent(float duration)
         {
-            // 1. get events from log
-            var eventLogCacheKey = GetEventLogCacheKey();
-            var existingEvents = await GetUnsyncedEvents();
+            await cacheLock.WaitAsync();
+            try
+            {
+                // 1. get events from log
+                var eventLogCacheKey = GetEventLogCacheKey();
+                var existingEvents = await GetUnsyncedEvents();
 
-            // 2. transform session into Dto
-            var eventModel = CreateStimulationEvent(duration);
+                // 2. transform session into Dto
+                var eventModel = CreateStimulationEvent(duration);
 
-            // 3. append to log
-            existingEvents.Add(eventModel);
+                // 3. append to log
+                existingEvents.Add(eventModel);
 
-            // 4. store
-            await cache.InsertObject(eventLogCacheKey, existingEvents);
+                // 4. store
+                await cache.InsertObject(eventLogCacheKey, existingEvents);
+            }
+            finally
+            {
+                cacheLock.Release();
+            }
 
             // 5. clear backup of last stimulation session, since it's now been stored
             userManager.CurrentUserSettings.CurrentStimulationEventBackup = null;
@@ -199,18 +210,26 @@ namespace Flow.Maui.Managers
 
         public async Task StoreFirmwareUpdatedEvent(string fromRevision, string toRevision)
         {
-            // 1. get events from log
-            var eventLogCacheKey = GetEventLogCacheKey();
-            var existingEvents = await GetUnsyncedEvents();
+            await cacheLock.WaitAsync();
+            try
+            {
+                // 1. get events from log
+                var eventLogCacheKey = GetEventLogCacheKey();
+                var existingEvents = await GetUnsyncedEvents();
 
-            // 2. transform session into Dto
-            var eventModel = CreateFirmwareUpdateEvent(fromRevision, toRevision);
+                // 2. transform session into Dto
+                var eventModel = CreateFirmwareUpdateEvent(fromRevision, toRevision);
 
-            // 3. append to log
-            existingEvents?.Add(eventModel);
+                // 3. append to log
+                existingEvents?.Add(eventModel);
 
-            // 4. store
-            await cache.InsertObject(eventLogCacheKey, existingEvents);
+                // 4. store
+                await cache.InsertObject(eventLogCacheKey, existingEvents);
+            }
+            finally
+            {
+                cacheLock.Release();
+            }
 
             // 5. sync-events
             SyncEvents();
@@ -252,7 +271,17 @@ namespace Flow.Maui.Managers
                         await mainApiClient.PutEvents(currentUserEvents);
 
                         // 2. if success, remove events from log cache
-                        await cache.InsertObject(eventLogCacheKey, eventsFromOtherUsers);
+                        await cacheLock.WaitAsync();
+                        try
+                        {
+                            var pushedIds = currentUserEvents.Select(e => e.event_id).ToHashSet();
+                            var remainingEvents = (await GetUnsyncedEvents()).Where(e => !pushedIds.Contains(e.event_id)).ToList();
+                            await cache.InsertObject(eventLogCacheKey, remainingEvents);
+                        }
+                        finally
+                        {
+                            cacheLock.Release();
+                        }
                     }
                     catch (ApiClientException)
                     {
@@ -287,15 +316,23 @@ namespace Flow.Maui.Managers
         {
             if (userManager.CurrentUserSettings.CurrentStimulationEventBackup != null)
             {
-                // 1. get events from log
-                var eventLogCacheKey = GetEventLogCacheKey();
-                var existingEvents = await GetUnsyncedEvents();
+                await cacheLock.WaitAsync();
+                try
+                {
+                    // 1. get events from log
+                    var eventLogCacheKey = GetEventLogCacheKey();
+                    var existingEvents = await GetUnsyncedEvents();
 
-                // 2. append the current stimulation event
-                existingEvents.Add(userManager.CurrentUserSettings.CurrentStimulationEventBackup);
+                    // 2. append the current stimulation event
+                    existingEvents.Add(userManager.CurrentUserSettings.CurrentStimulationEventBackup);
 
-                // 3. store
-                await cache.InsertObject(eventLogCacheKey, existingEvents);
+                    // 3. store
+                    await cache.InsertObject(eventLogCacheKey, existingEvents);
+                }
+                finally
+                {
+                    cacheLock.Release();
+                }
 
                 // 4. clear the stored event
                 userManager.CurrentUserSettings.CurrentStimulationEventBackup = null;
