@@ -173,10 +173,14 @@ public partial class FirmwareUpdatePage : ContentPage
 
                 if (dfuDevice is null)
                 {
-                    while (!headset.IsConnected)
+                    while (!headset.IsConnected && isPageVisible)
                     {
                         UpdateStatusLabel.Text = "Waiting for headset to reconnect...";
                         await Task.Delay(100);
+                    }
+                    if (!headset.IsConnected)
+                    {
+                        return;
                     }
                     UpdateStatusLabel.Text = "Entering DFU mode...";
                     dfuDevice = await headset.EnterDfuMode();
@@ -244,6 +248,12 @@ public partial class FirmwareUpdatePage : ContentPage
     {
         UpdateStatusLabel.Text = success ? "Update succeeded!" : "Update failed";
         headset.ExitDfuMode();
+        if (dfuDevice is not null)
+        {
+            dfuDevice.Progress -= DfuDevice_Progress;
+            dfuDevice.Error -= DfuDevice_Error;
+            dfuDevice.Done -= DfuDevice_Done;
+        }
         dfuDevice = null;
         if (success)
         {
@@ -251,7 +261,10 @@ public partial class FirmwareUpdatePage : ContentPage
         }
         HeadsetStatusLabel.Text = "Waiting...";
         await Task.Delay(5000);
-        await ScanForHeadset();
+        if (isPageVisible)
+        {
+            await ScanForHeadset();
+        }
     }
 
     private async Task<FirmwareUpdateModel?> GetFirmwareInfoFromBackend()
