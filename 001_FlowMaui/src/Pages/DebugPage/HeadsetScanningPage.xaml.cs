@@ -27,7 +27,7 @@ public partial class HeadsetScanningPage : BasePage
     {
         if (headset.IsBluetoothAvailable())
         {
-            HandleAndroidLocationPermissions();
+            await HandleAndroidLocationPermissions();
 
             if (headset.IsConnected)
             {
