@@ -23,6 +23,11 @@ public partial class NotificationDebugPage : ContentPage
     /// </summary>
     private bool shallPollPermissions = false;
 
+    /// <summary>
+    /// Incremented each time polling starts, so a loop from an earlier start stops at its next check.
+    /// </summary>
+    private int pollGeneration = 0;
+
     public NotificationDebugPage()
 	{
 		InitializeComponent();
@@ -41,7 +46,8 @@ public partial class NotificationDebugPage : ContentPage
     private async void StartPollingPermission()
     {
         this.shallPollPermissions = true;
-        while (this.shallPollPermissions)
+        int generation = ++this.pollGeneration;
+        while (this.shallPollPermissions && generation == this.pollGeneration)
         {
             // CheckPermission is async void and is not awaited here. Each tick starts a new query,
             // and the label changes whenever that query completes.
