@@ -15,6 +15,8 @@ public partial class HeadsetConnectionPage : BasePage
 
     private bool shallShowCancelButton = false;
 
+    private int cancelButtonDelayVersion = 0;
+
     public HeadsetConnectionPage()
     {
         InitializeComponent();
@@ -51,9 +53,11 @@ public partial class HeadsetConnectionPage : BasePage
 
     private async Task ShowCancelButtonAfterDelay()
     {
+        var version = ++cancelButtonDelayVersion;
         shallShowCancelButton = true;
         await Task.Delay(cancelButtonDelay);
-        CancelButton.IsVisible = shallShowCancelButton;
+        if (version == cancelButtonDelayVersion)
+            CancelButton.IsVisible = shallShowCancelButton;
     }
 
     private void HideCancelButton()
