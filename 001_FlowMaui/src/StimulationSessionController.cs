@@ -270,6 +270,8 @@ public class StimulationSessionController
     public void Dispose()
     {
         CleanUpEventListeners();
+        notificationManager.PauseStimulationAction -= LocalNotificationManager_PauseStimulationAction;
+        StimulationTimer.Stop();
         Disposed?.Invoke(this, null);
     }
 
@@ -346,8 +348,18 @@ public class StimulationSessionController
             await Headset.DisconnectWhenTakenOff();
     }
 
-    void LocalNotificationManager_PauseStimulationAction()
+    async void LocalNotificationManager_PauseStimulationAction()
     {
-        PauseStimulation(StimulationSessionPausedSource.LocalIOsNotification);
+        try
+        {
+            await PauseStimulation(StimulationSessionPausedSource.LocalIOsNotification);
+        }
+        catch (Exception ex)
+        {
+            trackingManager.TrackDebugEvent("notification-pause-failed", new Properties()
+            {
+                { "Error", ex.Message }
+            });
+        }
     }
 }
