@@ -10,6 +10,7 @@ namespace Flow.Maui.SubPages.ActivationProgress;
 public partial class ActivationProgressQuestionsPage : BaseSubPage
 {
     private ActivationProgressViewModel viewModel;
+    private bool isSendingResponse;
 
     public ActivationProgressQuestionsPage(ActivationProgressViewModel activationProgress)
     {
@@ -23,33 +24,36 @@ public partial class ActivationProgressQuestionsPage : BaseSubPage
         ShowToolbarBackButton = true;
     }
 
-    private void QuestionButton1_Tapped(object sender, EventArgs e)
+    private async void QuestionButton1_Tapped(object sender, EventArgs e)
     {
-        SendResponse("much-better");
+        await SendResponse("much-better");
     }
 
-    private void QuestionButton2_Tapped(object sender, EventArgs e)
+    private async void QuestionButton2_Tapped(object sender, EventArgs e)
     {
-        SendResponse("little-better");
+        await SendResponse("little-better");
     }
 
-    private void QuestionButton3_Tapped(object sender, EventArgs e)
+    private async void QuestionButton3_Tapped(object sender, EventArgs e)
     {
-        SendResponse("same");
+        await SendResponse("same");
     }
 
-    private void QuestionButton4_Tapped(object sender, EventArgs e)
+    private async void QuestionButton4_Tapped(object sender, EventArgs e)
     {
-        SendResponse("worse");
+        await SendResponse("worse");
     }
 
-    private void QuestionButton5_Tapped(object sender, EventArgs e)
+    private async void QuestionButton5_Tapped(object sender, EventArgs e)
     {
-        SendResponse("much-worse");
+        await SendResponse("much-worse");
     }
 
     private async Task SendResponse(string responseValue)
     {
+        if (isSendingResponse)
+            return;
+        isSendingResponse = true;
         try
         {
             ActivationFeelingModel activationFeelingUserFeature = new(responseValue);
@@ -85,6 +89,10 @@ public partial class ActivationProgressQuestionsPage : BaseSubPage
             if (ParentContainer == null)
                 return;
             await ParentContainer.DismissCurrentSubPage(SubPageTransition.SlideHorizontal);
+        }
+        finally
+        {
+            isSendingResponse = false;
         }
     }
 }
