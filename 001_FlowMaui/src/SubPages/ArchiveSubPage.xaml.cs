@@ -145,16 +145,22 @@ public partial class ArchiveSubPage : BaseSubPage
 		{
 			this.isListEnabled = false;
 			OpenVideo(viewModel.VideoUrl);
-			this.isListEnabled = true;
 		}
 	}
 
 	private async void OpenVideo(string videoId)
 	{
-		if (ParentContainer == null)
-			return;
+		try
+		{
+			if (ParentContainer == null)
+				return;
 
-		await ParentContainer.PresentSubPage(new YouTubeActivitySubPage(videoId), Views.SubPageTransition.SlideHorizontal);
+			await ParentContainer.PresentSubPage(new YouTubeActivitySubPage(videoId), Views.SubPageTransition.SlideHorizontal);
+		}
+		finally
+		{
+			this.isListEnabled = true;
+		}
 	}
 
 	private void SessionsButton_Clicked(object? sender, EventArgs e)
