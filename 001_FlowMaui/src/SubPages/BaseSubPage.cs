@@ -50,9 +50,12 @@ public abstract class BaseSubPage : ContentView
 
     public bool AdjustBottomMarginWhenKeyboardOpeniOS { get; set; } = false;
 
+    private readonly TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
+
     public virtual void OnAppearing()
     {
-        GestureRecognizers.Add(new TapGestureRecognizer());
+        if (!GestureRecognizers.Contains(tapGestureRecognizer))
+            GestureRecognizers.Add(tapGestureRecognizer);
     }
 
     public virtual void OnAppeared()
