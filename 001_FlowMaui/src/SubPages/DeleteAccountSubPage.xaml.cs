@@ -60,7 +60,7 @@ public partial class DeleteAccountSubPage : BaseSubPage
                 Alert.ShowSafe(Lang.MaintenanceModeAlert_text, Lang.MaintenanceModeAlert_title, Lang.DeleteAccountPage_OkButton);
                 break;
             case DeleteUserResult.TooManyRequestsError:
-                Alert.ShowSafe(Lang.TooManyRequestsAlert_text, Lang.TooManyRequestsAlert_text, Lang.DeleteAccountPage_OkButton);
+                Alert.ShowSafe(Lang.TooManyRequestsAlert_text, Lang.TooManyRequestsAlert_title, Lang.DeleteAccountPage_OkButton);
                 break;
             case DeleteUserResult.PasswordMismatch:
                 Alert.ShowSafe(Lang.DeleteAccountPage_PasswordMismatchMessage, Lang.DeleteAccountPage_PasswordMismatchTitle, Lang.DeleteAccountPage_OkButton);
