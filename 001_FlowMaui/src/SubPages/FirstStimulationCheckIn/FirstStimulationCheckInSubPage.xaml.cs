@@ -83,11 +83,12 @@ public partial class FirstStimulationCheckInSubPage : BaseSubPage
 		ExtremelyUncomfortableOption.IsChecked = true;
 	}
 
-	private void NextButton_Clicked(object? sender, EventArgs e)
+	private async void NextButton_Clicked(object? sender, EventArgs e)
 	{
 		if (selectedPainRating == 1 || selectedPainRating == 2)
 		{
-			SendResponse(selectedPainRating);
+			NextButton.IsEnabled = false;
+			await SendResponse(selectedPainRating);
 		}
 		else
 		{
