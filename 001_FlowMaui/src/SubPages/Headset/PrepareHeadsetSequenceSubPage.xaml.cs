@@ -125,7 +125,7 @@ namespace Flow.Maui.SubPages.Headset
             {
                 await HandleStimulationNotificationPermissions();
             }
-            else if (pageIndex >= (int)CarouselSteps.PrepareElectrodes)
+            else if (pageIndex >= (int)CarouselSteps.PrepareElectrodes && pageIndex != (int)CarouselSteps.AttachElectrodes)
             {
                 await StartWaitingForElectrodes();
             }
@@ -142,6 +142,7 @@ namespace Flow.Maui.SubPages.Headset
                             Lang.ElectrodeDetection_RemoveHeadset_text, Lang.Alert_close);
                     }
                 }
+                await StartWaitingForElectrodes();
             }
 
             else if (pageIndex == (int)CarouselSteps.CheckBattery)
