@@ -57,7 +57,7 @@ namespace Flow.Maui.SubPages.Licensing
             }
             catch (ApiClientException ex)
             {
-                SendButton.IsActivityIndicatorVisible = true;
+                SendButton.IsActivityIndicatorVisible = false;
 
                 await Alert.ShowFromException(ex);
 
