@@ -81,7 +81,7 @@ public partial class SettingsSubPage : BaseSubPage
         if (!Displayed) return;
         
         var utm_parameters =
-            $"?utm_source=flow_app&utm_medium=app&utm_campaign=app_sources&u={App.AppManager.UserManager.CurrentUser?.Email}&a={AppInfo.PackageName}";
+            $"?utm_source=flow_app&utm_medium=app&utm_campaign=app_sources&u={Uri.EscapeDataString(App.AppManager.UserManager.CurrentUser?.Email ?? string.Empty)}&a={AppInfo.PackageName}";
         var url = Config.SourcesUrl.Value + utm_parameters;
         
         ExitWarning.ExecuteWithExitWarning(() => BrowserUtils.OpenAsync(url));
