@@ -161,6 +161,7 @@ public partial class StimulationScheduleSubPage : BaseSubPage
 
     private void ShowSpinner()
     {
+        SpinnerPane.Opacity = 1;
         SpinnerPane.IsVisible = true;
     }
 
@@ -183,10 +184,10 @@ public partial class StimulationScheduleSubPage : BaseSubPage
         {
             ScheduleCollectionView.ScrollTo(todaysWeek, -1, position: ScrollToPosition.Center, animate: false);
         }
-        else
+        else if (scheduleViewModels.Count > 0)
         {
             // If current date not found, set focus to end of the schedule
-            ScheduleCollectionView.ScrollTo(scheduleViewModels.Count - 6, -1, position: ScrollToPosition.Center, animate: false);
+            ScheduleCollectionView.ScrollTo(Math.Max(0, scheduleViewModels.Count - 6), -1, position: ScrollToPosition.Center, animate: false);
         }
     }
 
