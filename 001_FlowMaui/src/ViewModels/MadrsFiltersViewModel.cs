@@ -13,6 +13,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Timers;
 using System.Windows.Input;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 
 namespace Flow.Maui.ViewModels
@@ -26,7 +27,7 @@ namespace Flow.Maui.ViewModels
         private readonly Dictionary<Filter, bool> activeFilters = new();
         /// <summary>
         /// System.Timers.Timer raises Elapsed on a thread-pool thread by default, so
-        /// SendTrackingEvent does not run on the UI thread.
+        /// SendTrackingEvent moves its work onto the UI thread.
         /// </summary>
         private readonly System.Timers.Timer timer = new System.Timers.Timer();
 
@@ -263,24 +264,25 @@ namespace Flow.Maui.ViewModels
 
         private void SendTrackingEvent(object sender, ElapsedEventArgs e)
         {
-            if (activeFilters.Count > 0)
+            MainThread.BeginInvokeOnMainThread(() =>
             {
-                // Takes only entries whose value is true. Filters that were switched back off stay
-                // in the dictionary but are left out.
-                List<Filter> filtersToTrack = activeFilters.Where(filter => filter.Value)
-                                                           .Select(filter => filter.Key)
-                                                           .ToList();
+                if (activeFilters.Count > 0)
+                {
+                    // Takes only entries whose value is true. Filters that were switched back off stay
+                    // in the dictionary but are left out.
+                    List<Filter> filtersToTrack = activeFilters.Where(filter => filter.Value)
+                                                               .Select(filter => filter.Key)
+                                                               .ToList();
 
-                App.AppManager.TrackingManager.TrackMadrsFiltersChanged(filtersToTrack);
-            }
-
-            // Timer defaults to AutoReset true, so without this Stop the report would repeat every
-            // 500 ms until the next tap.
-            timer.Stop();
+                    App.AppManager.TrackingManager.TrackMadrsFiltersChanged(filtersToTrack);
+                }
+            });
         }
 
         private void InitializeTimer()
         {
+            // AutoReset is off, so the report is sent once per restart instead of every 500 ms.
+            timer.AutoReset = false;
             timer.Interval = TRACKING_DELAY;
             timer.Elapsed += SendTrackingEvent;
         }
