@@ -423,9 +423,9 @@ public class MadrsPlotViewModel : INotifyPropertyChanged
     {
             foreach (MadrsFiltersViewModel.Filter filter in Filters.AllFilters)
             {
-                if (!Filters.ActiveFilters.GetValueOrDefault(filter))
+                if (!Filters.ActiveFilters.GetValueOrDefault(filter) && endDots.TryGetValue(filter, out var hiddenDot))
                 {
-                    HideDot(endDots[filter]);
+                    HideDot(hiddenDot);
                 }
             }
 
@@ -436,9 +436,9 @@ public class MadrsPlotViewModel : INotifyPropertyChanged
 
             foreach (MadrsFiltersViewModel.Filter filter in Filters.AllFilters)
             {
-                if (Filters.ActiveFilters.GetValueOrDefault(filter))
+                if (Filters.ActiveFilters.GetValueOrDefault(filter) && endDots.TryGetValue(filter, out var shownDot))
                 {
-                    ShowDot(endDots[filter]);
+                    ShowDot(shownDot);
                 }
             }
 
