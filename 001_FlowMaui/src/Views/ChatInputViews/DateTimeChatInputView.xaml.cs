@@ -100,7 +100,7 @@ public partial class DateTimeChatInputView : BaseChatInputView
         // Input is locked before the check and reopens only when the chosen time is rejected.
         IsInputEnabled = false;
 
-        if (res.Datetime > DateTime.Now)
+        if (res.Datetime > DateTime.UtcNow)
         {
             NotifyOptionSelected(null, res);
         }
