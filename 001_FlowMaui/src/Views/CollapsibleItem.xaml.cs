@@ -1,5 +1,6 @@
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
+using Microsoft.Maui;
 using System;
 
 namespace Flow.Maui.Views;
@@ -73,6 +74,7 @@ public partial class CollapsibleItem : Grid
 
     private void AnimateExpand()
     {
+        bodyHeight = ((IView)Body).Measure(Width, double.PositiveInfinity).Height;
         Expanding?.Invoke(Body, bodyHeight, animationTime);
         Body.IsVisible = true;
         Expanded?.Invoke(Body);
