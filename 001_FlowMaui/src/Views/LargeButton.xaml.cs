@@ -34,7 +34,7 @@ public partial class LargeButton : Frame
     
     public string Text
     {
-        get => GetValue(TextProperty).ToString() ?? "";
+        get => GetValue(TextProperty)?.ToString() ?? "";
         set => SetValue(TextProperty, value);
     }
     /// <summary>
@@ -58,14 +58,16 @@ public partial class LargeButton : Frame
     private static void TitleTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
         var b = (LargeButton)bindable;
-        b.InnerButton.Text = newValue.ToString();
+        b.InnerButton.Text = newValue?.ToString();
     }
     
+    private Image sendIcon;
+
     private static void IsSendButtonPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
         var b = (LargeButton)bindable;
-        // Only a change to true does anything: it adds the icon.
-        if (newValue.Equals(true))
+        // Only a change to true does anything: it adds the icon once.
+        if (newValue.Equals(true) && b.sendIcon == null)
         {
             var img = new Image
             {
@@ -82,6 +84,7 @@ public partial class LargeButton : Frame
             // Inserted at index 0 so it is drawn beneath the transparent inner button, which fills
             // the layout.
             b.InnerAbsoluteLayout.Children.Insert(0, img);
+            b.sendIcon = img;
         }
     }
 
@@ -201,7 +204,10 @@ public partial class LargeButton : Frame
             {
                 HasActivityIndicator = true;
    
-                savedText = Text;
+                if (!IsActivityIndicatorVisible)
+                {
+                    savedText = Text;
+                }
                 Text = "";
                 // Going through IsEnabled also switches the background to the disabled colour.
                 IsEnabled = false;
