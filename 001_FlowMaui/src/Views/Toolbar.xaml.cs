@@ -65,6 +65,7 @@ public partial class Toolbar : Border
             SetStatusBarStyle();
 
             var fromColor = (Color)Application.Current!.Resources["StatusBarColor"];
+            var fromDividerColor = (Color)Application.Current.Resources["StatusBarDividerColor"];
 
             var animation = new Microsoft.Maui.Controls.Animation(t =>
             {
@@ -72,7 +73,7 @@ public partial class Toolbar : Border
                     return;
 
                 Application.Current!.Resources["StatusBarColor"] = GetTransitionColor(fromColor, toolbarToColor, t);
-                Application.Current.Resources["StatusBarDividerColor"] = GetTransitionColor(fromColor, toolbarDividerToColor, t);
+                Application.Current.Resources["StatusBarDividerColor"] = GetTransitionColor(fromDividerColor, toolbarDividerToColor, t);
                 
                 StatusBar.SetColor(GetTransitionColor(fromColor, toolbarToColor, t));
             });
