@@ -106,7 +106,7 @@ public class YouTubeWebView : WebView
 
     public async Task SeekTo(double seekToSeconds)
     {
-        await EvaluateJavaScriptAsync($"player.seekTo({seekToSeconds}, true);");
+        await EvaluateJavaScriptAsync($"player.seekTo({seekToSeconds.ToString(CultureInfo.InvariantCulture)}, true);");
     }
 
     public async Task SetFontSize(int value)
