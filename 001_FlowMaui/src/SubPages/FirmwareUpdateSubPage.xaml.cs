@@ -216,6 +216,12 @@ public partial class FirmwareUpdateSubPage : BaseSubPage
         base.OnRemoved();
 
         App.AppManager.Headset.OnError -= Headset_OnError;
+        if (dfuDevice is not null)
+        {
+            dfuDevice.Progress -= DfuDevice_Progress;
+            dfuDevice.Error -= DfuDevice_Error;
+            dfuDevice.Done -= DfuDevice_Done;
+        }
     }
 
     private async void Headset_OnError(HeadsetErrorCode error, string message)
