@@ -4,6 +4,7 @@ using Flow.Maui.Views.Cells.Home;
 using Flow.Maui.Views.Cells.StimulationSchedule;
 using LiveChartsCore.Defaults;
 using LiveChartsCore.SkiaSharpView;
+using LiveChartsCore.SkiaSharpView.VisualElements;
 using Microsoft.Maui.Controls;
 using Xunit;
 using Filter = Flow.Maui.ViewModels.MadrsFiltersViewModel.Filter;
@@ -104,6 +105,16 @@ public class ViewModelRulesTests
         var unease = Assert.IsType<LineSeries<DateTimePoint>>(Assert.Single(plot.Series));
         Assert.Equal(new double?[] { 4 }, unease.Values!.Select(point => point.Value));
         Assert.Equal(6.9, plot.YAxis[0].MaxLimit);
+    }
+
+    [Fact]
+    public void MadrsPlot_AQuestionNeverAnsweredStillHidesTheDotsOfFiltersNotChosen()
+    {
+        TestApp.Start();
+        var plot = new MadrsPlotViewModel([new MadrsResultModel { Datetime = Local(1, 1), TotalScore = 26, Scores = [null, 4, 3, 3, 3, 3, 3, 3, 4] }]);
+
+        // The total's outer and inner dot.
+        Assert.Equal(2, plot.VisualElements.OfType<SVGVisual>().Count(dot => dot.Width > 0));
     }
 
     [Fact]
