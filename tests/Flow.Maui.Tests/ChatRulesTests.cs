@@ -1,9 +1,12 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using Flow.Maui.Api.V2;
 using Flow.Maui.Models;
 using Flow.Maui.SessionControllers;
+using Flow.Maui.Views.ChatInputViews;
+using Microsoft.Maui.Controls;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -218,6 +221,37 @@ public class ChatRulesTests
 
         Assert.True(session.CompletedSessionLoaded);
         Assert.Empty(api.Requests);
+    }
+
+    #endregion
+
+    #region Inputs
+
+    [Fact]
+    public void DateTimeInput_EastOfUtc_TakesATimeAnHourAhead()
+    {
+        TestApp.Start();
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Etc/GMT-2");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            object? answer = null;
+            var input = new DateTimeChatInputView();
+            input.OptionSelected += (options, value, message) => answer = value;
+            var inAnHour = DateTime.Now.AddHours(1);
+            input.FindByName<DatePicker>("DatePickerField").Date = inAnHour.Date;
+            input.FindByName<TimePicker>("TimePickerField").Time = inAnHour.TimeOfDay;
+
+            typeof(DateTimeChatInputView).GetMethod("ConfirmButton_Clicked", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(input, [null, EventArgs.Empty]);
+
+            Assert.IsType<DatetimeResponseValueModel>(answer);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
     }
 
     #endregion
