@@ -22,8 +22,8 @@ public class PageController : NavigationPage
 
     void ClearStack()
     {
-        var temp = Navigation.NavigationStack.ToList();
-        foreach (var page in temp.Where(page => !page.Equals(CurrentPage)))
+        var pages = Navigation.NavigationStack.ToList();
+        foreach (var page in pages.Where(page => !page.Equals(CurrentPage)))
             Navigation.RemovePage(page);
     }
 }

@@ -61,11 +61,11 @@ public partial class DateTimeChatInputView : BaseChatInputView
     {
         if (activityState == null)
         {
-            var dateTimeOffsetUtc = DateTimeOffset.Now + new TimeSpan(1, 0, 0, 0); //tomorrow
+            var tomorrow = DateTimeOffset.Now + new TimeSpan(1, 0, 0, 0);
 
-            DatePickerField.Date = dateTimeOffsetUtc
+            DatePickerField.Date = tomorrow
                 .LocalDateTime.Date;
-            TimePickerField.Time = dateTimeOffsetUtc.LocalDateTime.TimeOfDay;
+            TimePickerField.Time = tomorrow.LocalDateTime.TimeOfDay;
             DatePickerField.MinimumDate = DateTime.Now; //Do not use subtract from startDate, set time in past
         }
         else
@@ -111,7 +111,7 @@ public partial class DateTimeChatInputView : BaseChatInputView
                 Lang.DateTimeChatInputView_ConfirmButton_Clicked_Set_up_time_in_the_future,
                 Lang.DateTimeChatInputView_ConfirmButton_Clicked_OK);
             // The time resets to now, so a retry starts from the current time.
-            if (TimePickerField != null) TimePickerField.Time = DateTime.Now.ToLocalTime().TimeOfDay;
+            if (TimePickerField != null) TimePickerField.Time = DateTime.Now.TimeOfDay;
             IsInputEnabled = true;
         }
     }
