@@ -178,9 +178,7 @@ public partial class FinishedStimulationSubPage : BaseSubPage
     {
         var  date = DatePicker.Date ?? DateTime.Today;
         var time = TimePicker.Time ?? TimeSpan.Zero;
-        var localTime = new DateTime(date.Year, date.Month, date.Day, time.Hours, time.Minutes, 0).ToUniversalTime();
-        var offsetTime = (DateTimeOffset)localTime;
-        return offsetTime;
+        return new DateTime(date.Year, date.Month, date.Day, time.Hours, time.Minutes, 0).ToUniversalTime();
     }
     private class DateTimeLimits
     {
