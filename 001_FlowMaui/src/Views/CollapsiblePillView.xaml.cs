@@ -1,6 +1,6 @@
 using Microsoft.Maui.Controls.Shapes;
 
-using DrawablesMaui = Microsoft.Maui.Graphics;
+using Microsoft.Maui.Graphics;
 
 namespace Flow.Maui.Views;
 
@@ -84,8 +84,8 @@ public partial class CollapsiblePillView : StackLayout
                          () => false);
         this.PillArrowImage.RotateTo(0, 100);
 
-        this.PillHeading.BackgroundColor = DrawablesMaui.Colors.White;
-        this.PillHeading.BorderColor = (DrawablesMaui.Color)Application.Current.Resources["PillBorderColor"];
+        this.PillHeading.BackgroundColor = Colors.White;
+        this.PillHeading.BorderColor = (Color)Application.Current.Resources["PillBorderColor"];
     }
 
     private void AnimateExpand()
@@ -111,7 +111,7 @@ public partial class CollapsiblePillView : StackLayout
 
         this.PillArrowImage.RotateTo(-180, 100);
 
-        this.PillHeading.BackgroundColor = (DrawablesMaui.Color)Application.Current.Resources["DefaultBackgroundColorDark"];
-        this.PillHeading.BorderColor = (DrawablesMaui.Color)Application.Current.Resources["DefaultBackgroundColorDark"];
+        this.PillHeading.BackgroundColor = (Color)Application.Current.Resources["DefaultBackgroundColorDark"];
+        this.PillHeading.BorderColor = (Color)Application.Current.Resources["DefaultBackgroundColorDark"];
     }
 }

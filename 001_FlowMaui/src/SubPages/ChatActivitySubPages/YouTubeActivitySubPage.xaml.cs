@@ -1,13 +1,12 @@
 using Flow.Maui.Views;
 using Microsoft.Maui.Graphics;
-using TimerGeneral = Flow.Maui.Utils.Timer;
 
 namespace Flow.Maui.SubPages.ChatActivitySubPages;
 
 public partial class YouTubeActivitySubPage : BaseChatActivitySubPage
 {   
     private bool isVideoPlaying = false;
-    private readonly TimerGeneral videoPlaybackTimer;
+    private readonly Utils.Timer videoPlaybackTimer;
     private double playbackTime = 0;
     
     public YouTubeActivitySubPage(string videoId)
@@ -21,7 +20,7 @@ public partial class YouTubeActivitySubPage : BaseChatActivitySubPage
         UseLightToolbarButtons = true;
         UseBottomSafeAreaiOS = true;
         
-        videoPlaybackTimer = new TimerGeneral(1000);
+        videoPlaybackTimer = new Utils.Timer(1000);
         videoPlaybackTimer.Elapsed += VideoPlaybackTimerElapsed;
         
         VideoWebView.VideoStarted += VideoWebView_VideoStarted;
