@@ -154,7 +154,7 @@ public partial class StimulationPage : BasePage
             ModelLabel.Text = "Model: " + headset.DeviceModelName;
             FirmwareRevisionLabel.Text = "Firmware: " + headset.DeviceFirmwareRevision;
             SerialNumberLabel.Text = "BLE Id: " + headset.DeviceSerialNumber;
-            MaxStimulationTimeEntry.Text = 1805f.ToString();
+            MaxStimulationTimeEntry.Text = BaseHeadset.MAX_STIMULATION_TIME.ToString();
 
             maxCurrent = await headset.ReadSetting(HeadsetSetting.TargetCurrent);
             await EnterWaitForElectrodes();
