@@ -5,8 +5,8 @@ using Xunit;
 namespace Flow.Maui.Tests.Jobs;
 
 /// <summary>
-/// Jobs 1-6, 27 and 33 (start, accounts, log in, e-mail, password, privacy, settings, deletion) on
-/// the app in the phone stand-in, against the backend replacement.
+/// Start, accounts, log in, e-mail, password, privacy, settings and deletion on the app in the phone
+/// stand-in, against the backend replacement.
 /// </summary>
 public class AccountJobTests
 {
@@ -30,7 +30,7 @@ public class AccountJobTests
     }
 
     [Fact]
-    public async Task Job01_TheLoginIsRestored_AStoredStimulationIsSent_AndResumingReloadsTheHome()
+    public async Task TheLoginIsRestored_AStoredStimulationIsSent_AndResumingReloadsTheHome()
     {
         TestApp.Restart();
         TestApp.WaitFor("== StartPage");
@@ -54,7 +54,7 @@ public class AccountJobTests
     }
 
     [Fact]
-    public void Job02_CreateAccount_RefusesAShortPasswordAnInvalidAndAUsedEmail_ThenRegistersAndLogsIn()
+    public void CreateAccount_RefusesAShortPasswordAnInvalidAndAUsedEmail_ThenRegistersAndLogsIn()
     {
         var used = TestApp.NewUser();
         var email = $"new-{Guid.NewGuid():N}"[..12] + "@example.com";
@@ -86,7 +86,7 @@ public class AccountJobTests
     }
 
     [Fact]
-    public void Job03_LogIn_RefusesEmptyFieldsAndAWrongPassword_ThenOpensTheHome()
+    public void LogIn_RefusesEmptyFieldsAndAWrongPassword_ThenOpensTheHome()
     {
         var user = TestApp.NewUser();
         TypeLogin("", "");
@@ -103,7 +103,7 @@ public class AccountJobTests
     }
 
     [Fact]
-    public void Job04_ConfirmEmail_ResendSendsANewLink_AndOpeningItMovesOnToThePrivacyPage()
+    public void ConfirmEmail_ResendSendsANewLink_AndOpeningItMovesOnToThePrivacyPage()
     {
         var user = TestApp.NewUser(confirmed: false, privacy: false);
         var first = TestApp.MailedLink(user.Email, "confirm_email");
@@ -121,7 +121,7 @@ public class AccountJobTests
     }
 
     [Fact]
-    public void Job05_ForgotPassword_TheServerMailsAResetLink_AndTheAppConfirmsIt()
+    public void ForgotPassword_TheServerMailsAResetLink_AndTheAppConfirmsIt()
     {
         var user = TestApp.NewUser();
         TestApp.Restart();
@@ -138,7 +138,7 @@ public class AccountJobTests
     }
 
     [Fact]
-    public void Job06_PrivacyPolicy_ShowsTheServersTitle_AndItsAcceptanceIsStored()
+    public void PrivacyPolicy_ShowsTheServersTitle_AndItsAcceptanceIsStored()
     {
         var user = TestApp.NewUser(privacy: false);
         var title = Regex.Match(TestApp.Open(Config.MainApiUrl + "app/sign_up/privacy/en"), "<title>(.*?)</title>").Groups[1].Value;
@@ -153,7 +153,7 @@ public class AccountJobTests
     }
 
     [Fact]
-    public void Job27_Settings_OpenTheirLinks_AndLogOutReturnsToTheStartPageForGood()
+    public void Settings_OpenTheirLinks_AndLogOutReturnsToTheStartPageForGood()
     {
         TestApp.LogIn(TestApp.NewUser());
         PhoneHost.Tap("SettingsButton");
@@ -168,7 +168,7 @@ public class AccountJobTests
     }
 
     [Fact]
-    public void Job33_DeleteAccount_RefusesAWrongPassword_ThenDeletesAndLogsOut()
+    public void DeleteAccount_RefusesAWrongPassword_ThenDeletesAndLogsOut()
     {
         var user = TestApp.LogIn(TestApp.NewUser());
         PhoneHost.Tap("SettingsButton");

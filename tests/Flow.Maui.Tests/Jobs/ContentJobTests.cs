@@ -13,8 +13,8 @@ using Xunit;
 namespace Flow.Maui.Tests.Jobs;
 
 /// <summary>
-/// Jobs 7-10 and 34 (home dashboard, chat sessions, courses, archive, activity charts) on the app in
-/// the phone stand-in, against the backend replacement and the chat scripts of its content file.
+/// Home dashboard, chat sessions, courses, archive and activity charts on the app in the phone
+/// stand-in, against the backend replacement and the chat scripts of its content file.
 /// </summary>
 public class ContentJobTests
 {
@@ -69,7 +69,7 @@ public class ContentJobTests
     }
 
     [Fact]
-    public async Task Job07_Home_ShowsTheOverview_TheMandatorySessionBlocksStimulationAndDismissal_AlertsPopUp()
+    public async Task Home_ShowsTheOverview_TheMandatorySessionBlocksStimulationAndDismissal_AlertsPopUp()
     {
         var user = TestApp.NewUser();
         TestApp.Api(HttpMethod.Put, "events/", user, new[]
@@ -96,7 +96,7 @@ public class ContentJobTests
     }
 
     [Fact]
-    public void Job08_Chat_AnsweredChangedQuitResumedAndFinished_ItsDateBecomesAReminder()
+    public void Chat_AnsweredChangedQuitResumedAndFinished_ItsDateBecomesAReminder()
     {
         var user = LogInAfter();
         PhoneHost.Tap(Item(TestApp.WaitFor("/ Welcome")));
@@ -126,7 +126,7 @@ public class ContentJobTests
     }
 
     [Fact]
-    public void Job09_Courses_ComeFromTheServer_AndTheirNextSessionOpensInTheChat()
+    public void Courses_ComeFromTheServer_AndTheirNextSessionOpensInTheChat()
     {
         var user = LogInAfter("1");
         PhoneHost.Tap("Courses");
@@ -161,7 +161,7 @@ public class ContentJobTests
     }
 
     [Fact]
-    public async Task Job10_Archive_OpensFinishedSessionsReadOnly_AndItsVideosInTheYouTubePage()
+    public async Task Archive_OpensFinishedSessionsReadOnly_AndItsVideosInTheYouTubePage()
     {
         LogInAfter("1");
         PhoneHost.Tap("Courses");
@@ -178,7 +178,7 @@ public class ContentJobTests
     }
 
     [Fact]
-    public void Job34_ActivityCharts_KeepEachDaysEntriesInTheLocalDatabase()
+    public void ActivityCharts_KeepEachDaysEntriesInTheLocalDatabase()
     {
         LogInAfter();
         PhoneHost.Tap("Courses");

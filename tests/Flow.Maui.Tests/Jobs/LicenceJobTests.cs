@@ -16,9 +16,9 @@ using Xunit;
 namespace Flow.Maui.Tests.Jobs;
 
 /// <summary>
-/// Jobs 15-17, 19, 20 and 28-32 (licence, schedule, headset account, clinics) on the app in the phone
-/// stand-in, against the backend replacement, which refuses every licence code, member request and
-/// stimulation. Pages that only a licence or a subscription would open are presented the way the app does.
+/// Licence, schedule, headset account and clinics on the app in the phone stand-in, against the backend
+/// replacement, which refuses every licence code, member request and stimulation. Pages that only a
+/// licence or a subscription would open are presented the way the app does.
 /// </summary>
 public class LicenceJobTests
 {
@@ -63,7 +63,7 @@ public class LicenceJobTests
     }
 
     [Fact]
-    public void Job15_ActivateHeadset_ARefusedCodeIsShownAsNotValid()
+    public void ActivateHeadset_ARefusedCodeIsShownAsNotValid()
     {
         TestApp.LogIn(TestApp.NewUser());
         Present(ActivateHeadsetSubPage.ShowIfNotAlreadyShown);
@@ -93,7 +93,7 @@ public class LicenceJobTests
     }
 
     [Fact]
-    public void Job16_ResendActivationCode_SendsTheMatchingAddressAndConfirms()
+    public void ResendActivationCode_SendsTheMatchingAddressAndConfirms()
     {
         TestApp.LogIn(TestApp.NewUser());
         PhoneHost.Tap("SettingsButton");
@@ -113,7 +113,7 @@ public class LicenceJobTests
     }
 
     [Fact]
-    public void Job17_SubscriptionPages_OpenTheirLinks()
+    public void SubscriptionPages_OpenTheirLinks()
     {
         TestApp.LoggedIn();
         Present(new SubscriptionPausedSubPage("https://billing.example/fix"));
@@ -130,7 +130,7 @@ public class LicenceJobTests
     }
 
     [Fact]
-    public void Job19_StimulationSchedule_ShowsTheServersWeeks()
+    public void StimulationSchedule_ShowsTheServersWeeks()
     {
         var user = TestApp.LogIn(TestApp.NewUser());
         var weeks = TestApp.Api(HttpMethod.Get, "stimulation-schedule/v2/", user)["periods"]!.Sum(period => period["weeks"]!.Count());
@@ -143,7 +143,7 @@ public class LicenceJobTests
     }
 
     [Fact]
-    public void Job20_ResetPopup_StoresTheReset()
+    public void ResetPopup_StoresTheReset()
     {
         var user = StimulatedLongAgo();
         PhoneHost.Tap(TestApp.WaitFor("Reset schedule"));
@@ -174,7 +174,7 @@ public class LicenceJobTests
     }
 
     [Fact]
-    public void Job28_HeadsetAccount_ShowsTheLicenceAsMissingAndRefusesCodes()
+    public void HeadsetAccount_ShowsTheLicenceAsMissingAndRefusesCodes()
     {
         TestApp.LogIn(TestApp.NewUser());
         PhoneHost.Tap("SettingsButton");
@@ -185,7 +185,7 @@ public class LicenceJobTests
     }
 
     [Fact]
-    public void Job29_InviteMember_YourselfIsRefusedHere_OthersByTheServer()
+    public void InviteMember_YourselfIsRefusedHere_OthersByTheServer()
     {
         TestApp.LoggedIn();
         Present(_ => IPlatformApplication.Current!.Services.GetRequiredService<IRouter>().GoTo(NavigationLocator.Queue(nameof(AddHeadsetAccountMemberSubPage))));
@@ -205,7 +205,7 @@ public class LicenceJobTests
     [Theory]
     [InlineData("Accept")]
     [InlineData("Decline")]
-    public void Job30_AccountInvitation_TheRefusedAnswerIsShownAndFreesThePopupQueue(string answer)
+    public void AccountInvitation_TheRefusedAnswerIsShownAndFreesThePopupQueue(string answer)
     {
         TestApp.LoggedIn();
         Present(container =>
@@ -222,7 +222,7 @@ public class LicenceJobTests
     }
 
     [Fact]
-    public void Job31_Clinics_TheAcceptedClinicIsListed()
+    public void Clinics_TheAcceptedClinicIsListed()
     {
         var user = TestApp.LogIn(TestApp.NewUser(), declineClinic: false);
         PhoneHost.Tap(TestApp.WaitFor("Accept"));
@@ -247,7 +247,7 @@ public class LicenceJobTests
     }
 
     [Fact]
-    public void Job32_ClinicianTab_InClinicStimulationStopsAtTheLicenceGate()
+    public void ClinicianTab_InClinicStimulationStopsAtTheLicenceGate()
     {
         TestApp.LogIn(Clinician(), declineClinic: false);
         TestApp.WaitFor("> Clinic");

@@ -11,7 +11,7 @@ using Xunit;
 namespace Flow.Maui.Tests.Jobs;
 
 /// <summary>
-/// Jobs 21-26: the weekly MADRS questionnaire, the PHQ-9 and the feedback that follow its result,
+/// The weekly MADRS questionnaire, the PHQ-9 and the feedback that follow its result,
 /// the activation progress card, the stimulation introduction and the progress charts.
 /// </summary>
 public class QuestionnaireJobTests

@@ -12,14 +12,14 @@ using static Flow.Maui.Tests.Jobs.QuestionnaireJobTests;
 namespace Flow.Maui.Tests.Jobs;
 
 /// <summary>
-/// Jobs 11-14, 18 and 35: precautions and warnings, a stimulation on the MockHeadset, the pages
+/// Precautions and warnings, a stimulation on the MockHeadset, the pages
 /// after a stimulation, the firmware update and the debug menu. Pages that only a stimulation past
 /// the licence gate opens are presented in MainPage's SubPageContainer as the app itself does.
 /// </summary>
 public class StimulationJobTests
 {
     [Fact]
-    public void Job11_PrecautionsAndWarnings_StoreTheTermsOfUse_ThenPrepareTheHeadset()
+    public void PrecautionsAndWarnings_StoreTheTermsOfUse_ThenPrepareTheHeadset()
     {
         var user = TestApp.NewUser();
         FinishWelcome(user);
@@ -34,7 +34,7 @@ public class StimulationJobTests
     }
 
     [Fact]
-    public async Task Job12_DebugStimulation_RampsUpPausesAndStops_AndItsEventReachesTheServer()
+    public async Task DebugStimulation_RampsUpPausesAndStops_AndItsEventReachesTheServer()
     {
         var user = TestApp.LogIn(StaffUser());
         OpenDebugMenuFromHome();
@@ -54,7 +54,7 @@ public class StimulationJobTests
     }
 
     [Fact]
-    public void Job13_AfterAFullStimulation_TheNextOneIsScheduledWithAReminder()
+    public void AfterAFullStimulation_TheNextOneIsScheduledWithAReminder()
     {
         var user = TestApp.NewUser();
         Stimulated(user, 0, 1);
@@ -75,7 +75,7 @@ public class StimulationJobTests
     }
 
     [Fact]
-    public async Task Job14_TheFirstStimulationsRatingIsStored()
+    public async Task TheFirstStimulationsRatingIsStored()
     {
         var user = TestApp.LogIn(TestApp.NewUser());
 
@@ -89,7 +89,7 @@ public class StimulationJobTests
     }
 
     [Fact]
-    public async Task Job18_TheRecoveryFirmwareIsDownloadedCheckedAndInstalled_AndItsEventSent()
+    public async Task TheRecoveryFirmwareIsDownloadedCheckedAndInstalled_AndItsEventSent()
     {
         var user = TestApp.LogIn(TestApp.NewUser());
         var headset = App.AppManager.Headset;
@@ -106,7 +106,7 @@ public class StimulationJobTests
     }
 
     [Fact]
-    public void Job35_TheDebugMenuOpensEachDebugPage()
+    public void TheDebugMenuOpensEachDebugPage()
     {
         TestApp.Restart();
         for (var i = 0; i < 5; i++)
