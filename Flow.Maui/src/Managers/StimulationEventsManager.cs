@@ -260,7 +260,6 @@ namespace Flow.Maui.Managers
                 var events = await GetUnsyncedEvents();
 
                 var currentUserEvents = GetCurrentUserEvents(events);
-                var eventsFromOtherUsers = RemoveCurrentUserEvents(events);
 
                 if (currentUserEvents.Any())
                 {
@@ -300,16 +299,6 @@ namespace Flow.Maui.Managers
             var currentUserId = App.AppManager.UserManager.CurrentUser?.Id;
             var currentUserEvents = eventModels.Where(eventModel => eventModel.user == currentUserId).ToList();
             return currentUserEvents;
-        }
-
-        List<EventModel> RemoveCurrentUserEvents(List<EventModel> eventModels)
-        {
-            if (App.AppManager.UserManager.CurrentUser == null)
-                return eventModels;
-
-            var currentUserId = App.AppManager.UserManager.CurrentUser?.Id;
-            var eventsFromOtherUsers = eventModels.Where(eventModel => eventModel.user != currentUserId).ToList();
-            return eventsFromOtherUsers;
         }
 
         public async Task HandleUnsavedStimulation()
