@@ -86,12 +86,12 @@ public class SubPageContainer : AbsoluteLayout
         if (!(CurrentSubPage == null))
         {
             BaseSubPage currentSubPage = CurrentSubPage;
-            currentSubPage.OnDisappearing();
             BaseSubPage nextSubPage = ((subPages.Count <= 1) ? null : subPages[subPages.Count - 2]);
             if (nextSubPage == null)
             {
                 return;
             }
+            currentSubPage.OnDisappearing();
 
             RaiseChild(nextSubPage);
             RaiseChild(currentSubPage);

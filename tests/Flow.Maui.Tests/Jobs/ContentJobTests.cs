@@ -96,6 +96,15 @@ public class ContentJobTests
     }
 
     [Fact]
+    public void Home_LeftAsTheOnlyPageByDismissAll_StaysShown()
+    {
+        TestApp.LogIn(TestApp.NewUser());
+        PhoneHost.OnUi(() => MainPage.Instance.FindByName<SubPageContainer>("SubPageContainer").DismissAllSubPages(SubPageTransition.None));
+        PhoneHost.Settle();
+        Assert.True(OnCurrentSubPage(page => page is HomeSubPage && page.Displayed));
+    }
+
+    [Fact]
     public void Chat_AnsweredChangedQuitResumedAndFinished_ItsDateBecomesAReminder()
     {
         var user = LogInAfter();
